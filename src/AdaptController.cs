@@ -134,21 +134,19 @@ namespace DRAVEVIO.Robotics.Dcl
 					out refLocation, out refApp, ref hasMaster);
 				if (res >= 0)
 				{
-					// ToInt32 on a 64-bit pointer whose value is above the Int32 range throws
-					// OverflowException, which the catch below turns into a generated exception.
-					if (refUser.ToInt32() != 0)
+					if (refUser != IntPtr.Zero)
 					{
 						User = Marshal.PtrToStringUni(refUser);
 						// Each string is freed right after it is copied, because PtrToStringUni
 						// makes a managed copy and the native buffer belongs to the caller.
 						FreeString(refUser);
 					}
-					if (refLocation.ToInt32() != 0)
+					if (refLocation != IntPtr.Zero)
 					{
 						Location = Marshal.PtrToStringUni(refLocation);
 						FreeString(refLocation);
 					}
-					if (refApp.ToInt32() != 0)
+					if (refApp != IntPtr.Zero)
 					{
 						Application = Marshal.PtrToStringUni(refApp);
 						FreeString(refApp);
@@ -193,17 +191,17 @@ namespace DRAVEVIO.Robotics.Dcl
 					out refApp, ref userId, ref Mode);
 				if (res >= 0)
 				{
-					if (refUser.ToInt32() != 0)
+					if (refUser != IntPtr.Zero)
 					{
 						User = Marshal.PtrToStringUni(refUser);
 						FreeString(refUser);
 					}
-					if (refLocation.ToInt32() != 0)
+					if (refLocation != IntPtr.Zero)
 					{
 						Location = Marshal.PtrToStringUni(refLocation);
 						FreeString(refLocation);
 					}
-					if (refApp.ToInt32() != 0)
+					if (refApp != IntPtr.Zero)
 					{
 						Application = Marshal.PtrToStringUni(refApp);
 						FreeString(refApp);
@@ -259,7 +257,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				IntPtr p;
 				xml = string.Empty;
 				res = GetUserList(client, out p);
-				if (res >= 0 && p.ToInt32() != 0)
+				if (res >= 0 && p != IntPtr.Zero)
 				{
 					xml = Marshal.PtrToStringUni(p);
 					FreeString(p);
@@ -290,7 +288,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				IntPtr p;
 				xml = string.Empty;
 				res = GetUserGrants(client, out p);
-				if (res >= 0 && p.ToInt32() != 0)
+				if (res >= 0 && p != IntPtr.Zero)
 				{
 					xml = Marshal.PtrToStringUni(p);
 					FreeString(p);
@@ -589,7 +587,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				// null pointer, so on that path the caller gets iCount default entries rather than
 				// null.
 				devices = new StorageDeviceInfo[iCount];
-				if (res >= 0 && data.ToInt32() != 0)
+				if (res >= 0 && data != IntPtr.Zero)
 				{
 					IntPtr o = data;
 					for (int i = 0; i < iCount; ++i)
@@ -638,7 +636,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				int size = 0;
                 int iCount = 0;
 				res = GetPSCUnits(client, ref data, ref iCount, ref size);
-				if (res >= 0 && data.ToInt32() != 0)
+				if (res >= 0 && data != IntPtr.Zero)
 				{
 					units = new PSCUnit[iCount];
 					IntPtr o = data;

@@ -307,7 +307,7 @@ namespace DRAVEVIO.Robotics.Dcl
          // converted and freed.
          User = string.Empty;
          IntPtr ptr;
-         if (AdaptController.GetCurrentUser(_clientId, out ptr) >= 0 && ptr.ToInt32() != 0)
+         if (AdaptController.GetCurrentUser(_clientId, out ptr) >= 0 && ptr != IntPtr.Zero)
          {
             User = System.Runtime.InteropServices.Marshal.PtrToStringUni(ptr);
             AdaptController.FreeString(ptr);

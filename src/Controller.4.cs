@@ -183,7 +183,7 @@ namespace DRAVEVIO.Robotics.Dcl
                     err = AdaptController.GetVersionInfoEx(_clientId, systemName, infoType, out bStr);
                 // The returned pointer is read and freed only on success and when it is not null;
                 // a null pointer leaves the empty string.
-                if (err >= 0 && (bStr.ToInt32() != 0))
+                if (err >= 0 && (bStr != IntPtr.Zero))
                 {
                     info = System.Runtime.InteropServices.Marshal.PtrToStringUni(bStr);
                     // The native string is freed after it has been copied into a managed string.
@@ -792,7 +792,7 @@ namespace DRAVEVIO.Robotics.Dcl
                             {
                                 // the operationcode 13 means the same as if the Subscription was of type Mode,
                                 // but a Mode subscription can require a lot of DCOM traffic if alot of controllers have the same controlGw as master
-                                _subConnection = new Subscription(SubscriptionType.Secondary, 13, this.OnConnect,
+                                _subConnection = new Subscription(SubscriptionType.Secondary, 13, OnConnect,
                                     (uint)int.MaxValue, true, EventPriority.High); // high priority will set the event routing direct to the client application
                                 try
                                 {

@@ -1,11 +1,6 @@
-using DRAVEVIO.Robotics.Controllers;
-
 using DRAVEVIO.Robotics.Dcl.Internal;
 using DRAVEVIO.Robotics.Dcl.Rapid;
-using DRAVEVIO.Robotics.Dcl.EventLog;
 
-using DRAVEVIO.Robotics.Dcl.Service;
-using DRAVEVIO.Robotics.Dcl.CmdServer;
 
 namespace DRAVEVIO.Robotics.Dcl
 {
@@ -157,7 +152,11 @@ namespace DRAVEVIO.Robotics.Dcl
 			/// <summary>
 			/// Try to request mastership privilege including execution privilege
 			/// </summary>
-			Execute = 2
+			Execute = 2,
+			/// <summary>
+			/// Rapid sets the mastership itself; no privilege is requested
+			/// </summary>
+			kRapidSetMastership
 		}
 
 		/// <summary>

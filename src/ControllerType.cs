@@ -11,6 +11,7 @@ namespace DRAVEVIO.Robotics.Dcl
         Unknown,
         RC,
         VC,
-        RemoteVC
+        RemoteVC,
+        IRC5
     }
 }
