@@ -1,0 +1,114 @@
+/* Stand-in for the native adapter libraries AdaptController.dll and AdaptFileSystem.dll and
+   the robot controller behind them: one virtual controller held in memory, with the clients
+   that connect to it. It is not the real controller software. */
+#pragma once
+
+#include <cstdint>
+#include <deque>
+#include <map>
+#include <mutex>
+#include <condition_variable>
+#include <string>
+#include <vector>
+#include "robapi.h"
+
+#define API extern "C" __attribute__((visibility("default")))
+
+/* The managed enums, as the stand-in reads and writes them. */
+enum { CT_VC = 2 };
+enum { BOOT_SYSTEM = 1 };
+enum { RES_RAPID, RES_CFG, RES_MOTION, RES_INFOSTREAM, RES_CONTROLLER, RES_COUNT };
+enum { SUB_DATA, SUB_NET, SUB_NETSCAN, SUB_SECONDARY };
+
+struct Option
+{
+    std::string code, descr;
+    std::vector<Option> subs;
+};
+
+struct InstalledSystem
+{
+    std::string name, id, key, serial;
+    int major, minor, build, revision;
+    std::vector<Option> options, additional;
+};
+
+struct User
+{
+    std::string name, password;
+    std::vector<std::string> grants;
+    std::map<std::string, std::string> applicationGrants;
+};
+
+struct Client
+{
+    bool open = false;
+    uint32_t cid = 0;
+    std::string registered;  /* the user whose password RegisterClient checked */
+    std::string user;        /* the user logged on */
+    std::string lastError;
+};
+
+struct Sub
+{
+    int type;
+    std::string name, args;  /* data subscriptions */
+    uint32_t opCode;         /* net subscriptions */
+};
+
+struct Msg
+{
+    int sub;
+    std::string data;
+    int status;
+    long long time;
+};
+
+struct Channel
+{
+    bool open = false;
+    uint32_t cid = 0;
+    int nextSub = 1;
+    std::map<int, Sub> subs;
+    std::deque<Msg> queue;
+};
+
+struct VirtualController
+{
+    VirtualController();  /* a controller as it comes from the factory */
+    std::recursive_mutex m;
+    std::condition_variable_any cv;
+    std::vector<Client> clients;
+    std::vector<Channel> channels;
+    std::string lastErrorGeneral;
+    uint32_t netId = 1;
+    std::vector<User> users;
+    std::vector<InstalledSystem> systems;
+    int selected = 0;             /* index into systems, -1 when none is selected */
+    int master[RES_COUNT] = { -1, -1, -1, -1, -1 };  /* client that holds each resource */
+    std::string state = "STAND_BY";
+};
+
+extern VirtualController vc;
+typedef std::lock_guard<std::recursive_mutex> Lock;
+
+/* Strings: UTF-16 in and out, UTF-8 inside; every string handed out is malloc'ed. */
+std::string from16(const char16_t *s);
+char16_t *dup16(const std::string &s);
+
+/* Returns code after recording text as the client's (or the general) last error. */
+int fail(int client, int code, const std::string &text);
+/* The open client behind a handle, or null. */
+Client *client_at(int client);
+/* The user record of a name, or null. */
+User *find_user(const std::string &name);
+/* Whether the user logged on at the client holds the grant. */
+bool has_grant(int client, const std::string &grant);
+/* The selected system, or null. */
+InstalledSystem *selected_system();
+/* Milliseconds since 1970 on the controller's clock. */
+long long vc_now_ms();
+/* Sends data to every subscription on the named data value whose arguments match. */
+void post_data(const std::string &name, const std::string &args, const std::string &data);
+/* Sends an event to every network subscription of that type and operation code. */
+void post_net(int type, uint32_t opCode, const std::string &data, int status);
