@@ -5,7 +5,8 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
 {
 	/// <summary>
 	/// Sends named commands to the controller for the registered client and returns the reply
-	/// text, "-tag value".
+	/// text, "-tag value". There is one controller behind the adapter, so the url selects
+	/// nothing.
 	/// </summary>
 	internal class CmdServer : IDisposable
 	{
@@ -54,18 +55,23 @@ namespace DRAVEVIO.Robotics.Dcl.Internal
 			return Set(url, command, args, out response);
 		}
 
+		/// <summary>
+		/// The reply text of a failed command is its error message; the result is then empty.
+		/// </summary>
 		private int Reply(string method, int res, IntPtr reply, out string text)
 		{
 			text = string.Empty;
+			string message = string.Empty;
 			if (reply != IntPtr.Zero)
 			{
-				text = Marshal.PtrToStringUni(reply);
+				message = Marshal.PtrToStringUni(reply);
 				AdaptController.FreeString(reply);
 			}
 			if (res <= (int)DclReturnCode.Ok)
 			{
-				ExceptionHelp.GenerateException(this, method, (ReturnCodeRobAPI)res, null, text);
+				ExceptionHelp.GenerateException(this, method, (ReturnCodeRobAPI)res, null, message);
 			}
+			text = message;
 			return res;
 		}
 

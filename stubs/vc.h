@@ -8,6 +8,7 @@
 #include <map>
 #include <mutex>
 #include <condition_variable>
+#include <functional>
 #include <string>
 #include <vector>
 #include "robapi.h"
@@ -28,7 +29,7 @@ struct Option
 
 struct InstalledSystem
 {
-    std::string name, id, key, serial;
+    std::string name, id, key, serial, product;
     int major, minor, build, revision;
     std::vector<Option> options, additional;
 };
@@ -87,6 +88,14 @@ struct VirtualController
     int selected = 0;             /* index into systems, -1 when none is selected */
     int master[RES_COUNT] = { -1, -1, -1, -1, -1 };  /* client that holds each resource */
     std::string state = "STAND_BY";
+    std::string name = "VC-Cell", id = "VC-0001";
+    long long clockOffsetMs = 0;  /* the controller's clock less the host's */
+    std::string timeZone = "Europe/Stockholm", timeServer = "";
+    std::string ipAddress = "192.168.125.1", ipMask = "255.255.255.0", ipGateway = "0.0.0.0";
+    std::string mac = "00:0C:29:4A:7B:10";
+    int ipMethod = 2;             /* IPMethod: 1 fixed, 2 DHCP */
+    std::string language = "en";
+    long long loadedAtMs = 0;     /* when the files that a setting loads are in place */
 };
 
 extern VirtualController vc;
@@ -112,3 +121,14 @@ long long vc_now_ms();
 void post_data(const std::string &name, const std::string &args, const std::string &data);
 /* Sends an event to every network subscription of that type and operation code. */
 void post_net(int type, uint32_t opCode, const std::string &data, int status);
+
+/* A named command of the command channel: it answers with its reply text and a positive value,
+   or fails with a negative code and the error text as its reply. */
+typedef std::function<int(int client, const std::string &args, std::string &reply)> Command;
+std::map<std::string, Command> &commands(bool set);
+struct CommandEntry
+{
+    CommandEntry(bool set, const char *name, Command command) { commands(set)[name] = command; }
+};
+/* The value after "-tag " in an argument text, unquoted; empty when the tag is missing. */
+std::string tag_value(const std::string &args, const std::string &tag);

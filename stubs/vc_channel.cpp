@@ -2,7 +2,6 @@
    the library's EventServer and CmdServer use. */
 #include "vc.h"
 #include <chrono>
-#include <functional>
 
 static Channel *channel_at(int channel)
 {
@@ -135,24 +134,28 @@ void post_net(int type, uint32_t opCode, const std::string &data, int status)
                 push(ch, s.first, data, status);
 }
 
-/* A command answers with its reply text and a positive value, or fails with a negative code. */
-typedef std::function<int(int client, const std::string &args, std::string &reply)> Command;
-
-static std::string version_name()
+std::map<std::string, Command> &commands(bool set)
 {
-    InstalledSystem *s = selected_system();
-    return s ? std::to_string(s->major) + "." + std::to_string(s->minor) + "." + std::to_string(s->build) : "";
+    static std::map<std::string, Command> get, put;
+    return set ? put : get;
 }
 
-static std::map<std::string, Command> get_commands = {
-    { "VersionName", [](int, const std::string &, std::string &reply) {
-        reply = "-ver " + version_name();
-        return 1;
-    } },
-};
+std::string tag_value(const std::string &args, const std::string &tag)
+{
+    size_t p = args.find("-" + tag + " ");
+    if (p == std::string::npos)
+        return std::string();
+    p += tag.size() + 2;
+    if (p < args.size() && args[p] == '"')
+        return args.substr(p + 1, args.find('"', p + 1) - p - 1);
+    return args.substr(p, args.find(' ', p) - p);
+}
 
-static std::map<std::string, Command> set_commands = {
-};
+static CommandEntry versionName(false, "VersionName", [](int, const std::string &, std::string &reply) {
+    InstalledSystem *s = selected_system();
+    reply = "-ver " + (s ? std::to_string(s->major) + "." + std::to_string(s->minor) + "." + std::to_string(s->build) : "");
+    return 1;
+});
 
 static int run_command(std::map<std::string, Command> &table, uint32_t cid, const char16_t *command,
     const char16_t *args, char16_t **reply, bool needsClient)
@@ -178,10 +181,10 @@ static int run_command(std::map<std::string, Command> &table, uint32_t cid, cons
 
 API int CommandGet(uint32_t cid, const char16_t *command, const char16_t *args, char16_t **reply)
 {
-    return run_command(get_commands, cid, command, args, reply, false);
+    return run_command(commands(false), cid, command, args, reply, false);
 }
 
 API int CommandSet(uint32_t cid, const char16_t *command, const char16_t *args, char16_t **reply)
 {
-    return run_command(set_commands, cid, command, args, reply, true);
+    return run_command(commands(true), cid, command, args, reply, true);
 }

@@ -23,15 +23,19 @@ static std::vector<User> factory_users()
 static std::vector<InstalledSystem> factory_systems()
 {
     return {
-        { "Cell_1", "7E3C10A2-4B1D-4C7E-9F21-0A5B6C7D8E01", "VC-KEY-1001-2002", "VC-10042",
+        { "Cell_1", "7E3C10A2-4B1D-4C7E-9F21-0A5B6C7D8E01", "VC-KEY-1001-2002", "VC-10042", "ControllerSoftware",
           6, 15, 2, 7,
           { { "RW-LANG", "English", { { "RW-LANG-DE", "German", {} } } },
             { "SOSAF", "Soft safety", { { "SOSAF-ZONE", "Zone supervision", { { "SOSAF-ZONE-TOOL", "Tool zones", {} } } } } },
             { "DRV-1", "Drive module 1", {} } },
           { { "EXT-WELD", "Arc welding", {} } } },
-        { "Cell_2", "2B9D44F0-17A3-4E55-8C6A-3F0E1D2C3B02", "VC-KEY-3003-4004", "VC-20077",
+        { "Cell_2", "2B9D44F0-17A3-4E55-8C6A-3F0E1D2C3B02", "VC-KEY-3003-4004", "VC-20077", "ControllerSoftware",
           6, 14, 0, 3,
           { { "RW-LANG", "English", {} }, { "DRV-1", "Drive module 1", {} } },
+          {} },
+        { "Cell_3", "C4F1A9E2-6D30-4B8F-A1C7-5E2D9B0F3A03", "VC-KEY-5005-6006", "VC-30015", "ControllerSoftware",
+          6, 13, 1, 0,
+          { { "RW-LANG", "English", {} } },
           {} },
     };
 }
@@ -103,7 +107,7 @@ InstalledSystem *selected_system()
 long long vc_now_ms()
 {
     return std::chrono::duration_cast<std::chrono::milliseconds>(
-        std::chrono::system_clock::now().time_since_epoch()).count();
+        std::chrono::system_clock::now().time_since_epoch()).count() + vc.clockOffsetMs;
 }
 
 static int connect_client(int *client, uint32_t *netId, int *type, int *level)
