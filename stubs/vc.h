@@ -48,6 +48,7 @@ struct Client
     std::string registered;  /* the user whose password RegisterClient checked */
     std::string user;        /* the user logged on */
     std::string lastError;
+    int privilege = 0;       /* ManualModePrivileges granted to this client */
 };
 
 struct Sub
@@ -96,6 +97,13 @@ struct VirtualController
     int ipMethod = 2;             /* IPMethod: 1 fixed, 2 DHCP */
     std::string language = "en";
     long long loadedAtMs = 0;     /* when the files that a setting loads are in place */
+    int mode = 0;                 /* OperatingModeType, Auto */
+    int lockState = 3;            /* OperatingModeLockStateType, UnLocked */
+    uint32_t pin = 0;
+    int cycle = 0;                /* ExecutionCycle, Once */
+    int speed = 100;
+    int collision = 1;            /* CollisionDetectState, Init */
+    struct { bool valid; uint32_t uid; std::string user, location, application; int privilege; } pending = {};
 };
 
 extern VirtualController vc;
@@ -132,3 +140,7 @@ struct CommandEntry
 };
 /* The value after "-tag " in an argument text, unquoted; empty when the tag is missing. */
 std::string tag_value(const std::string &args, const std::string &tag);
+/* The data value's current text, where it has one. */
+bool current_value(const std::string &name, const std::string &args, std::string &value);
+/* Releases every mastership the client holds. */
+void release_all(int client);

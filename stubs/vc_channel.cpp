@@ -24,16 +24,6 @@ static void push(Channel &ch, int sub, const std::string &data, int status)
     vc.cv.notify_all();
 }
 
-/* The current value of a data value, where it has one. */
-static bool current_value(const std::string &name, const std::string &args, std::string &value)
-{
-    if (name == "State")
-        value = vc.state;
-    else
-        return false;
-    return true;
-}
-
 static const char *data_names[] = { "State", "Mode", "SafetyModeStatus", "SysEnergyStateSub", "SpeedAdjust",
     "CurrentMasterUid", "RMMPRequest", "BackupSub", "SystemDiagnostics" };
 

@@ -145,9 +145,7 @@ API void Disconnect(int client)
     Client *c = client_at(client);
     if (!c)
         return;
-    for (int &holder : vc.master)
-        if (holder == client)
-            holder = -1;
+    release_all(client);
     *c = Client();
 }
 
@@ -228,6 +226,7 @@ API int Logoff(int client)
     if (!c || c->user.empty())
         return fail(client, RC_NOT_LOGGED_ON, "No user is logged on.");
     c->user.clear();
+    c->privilege = 0;
     return RC_OK;
 }
 
@@ -285,16 +284,5 @@ API int IsOptionPresent(int client, const char16_t *option, int *present)
         return fail(client, RC_NO_SYSTEM_LOADED, "No system is loaded.");
     std::string name = from16(option);
     *present = has_option(s->options, name) || has_option(s->additional, name);
-    return RC_OK;
-}
-
-API int ReleaseMaster(int client, int resource, int forced)
-{
-    Lock l(vc.m);
-    if (!client_at(client) || resource < 0 || resource >= RES_COUNT)
-        return fail(client, RC_INVALID_PARAMETERS, "Unknown client or resource.");
-    if (vc.master[resource] != client && !forced)
-        return fail(client, RC_NOT_MASTER, "The client does not hold the mastership.");
-    vc.master[resource] = -1;
     return RC_OK;
 }
