@@ -104,6 +104,11 @@ struct VirtualController
     int speed = 100;
     int collision = 1;            /* CollisionDetectState, Init */
     struct { bool valid; uint32_t uid; std::string user, location, application; int privilege; } pending = {};
+    bool backupRunning = false;
+    std::string inbox = "empty";
+    bool inboxChecked = false;
+    struct PscUnit { int id, status, callStatus; };
+    std::vector<PscUnit> pscUnits = { { 1, 9, 0 }, { 2, 1, 0 } };
 };
 
 extern VirtualController vc;
