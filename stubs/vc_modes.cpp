@@ -59,6 +59,8 @@ static std::string location()
     return host;
 }
 
+std::string safety_mode_text();
+
 bool current_value(const std::string &name, const std::string &args, std::string &value)
 {
     if (name == "State")
@@ -67,6 +69,8 @@ bool current_value(const std::string &name, const std::string &args, std::string
         value = mode_text();
     else if (name == "SpeedAdjust")
         value = std::to_string(vc.speed);
+    else if (name == "SafetyModeStatus")
+        value = safety_mode_text();
     else if (name == "SysEnergyStateSub")
         value = "-state NotPaused";
     else if (name == "CurrentMasterUid")
