@@ -122,6 +122,10 @@ char16_t *dup16(const std::string &s);
 int fail(int client, int code, const std::string &text);
 /* The open client behind a handle, or null. */
 Client *client_at(int client);
+/* Returns from an entry point when the handle names no open client. */
+#define CLIENT_OR_FAIL(client) \
+    if (!client_at(client)) \
+        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.")
 /* The user record of a name, or null. */
 User *find_user(const std::string &name);
 /* Whether the user logged on at the client holds the grant. */
@@ -145,6 +149,8 @@ struct CommandEntry
 };
 /* The value after "-tag " in an argument text, unquoted; empty when the tag is missing. */
 std::string tag_value(const std::string &args, const std::string &tag);
+/* The text of the SafetyModeStatus data value. */
+std::string safety_mode_text();
 /* The data value's current text, where it has one. */
 bool current_value(const std::string &name, const std::string &args, std::string &value);
 /* Releases every mastership the client holds. */

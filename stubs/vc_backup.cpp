@@ -69,8 +69,7 @@ API int Backup(int client, const char16_t *path)
 API int GetBackupState(int client, int *state)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     *state = vc.backupRunning ? 1 : 0;
     return RC_OK;
 }
@@ -168,8 +167,7 @@ struct DeviceRecord
 API int GetStorageDevices(int client, DeviceRecord **data, int *count, int *size)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     *count = sizeof factory_devices / sizeof factory_devices[0];
     *size = sizeof(DeviceRecord);
     *data = (DeviceRecord *)malloc(*count * sizeof(DeviceRecord));
@@ -191,8 +189,7 @@ API void FreeStorageDevices(DeviceRecord *data, int count)
 API int GetPSCUnits(int client, VirtualController::PscUnit **data, int *count, int *size)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     *count = (int)vc.pscUnits.size();
     *size = sizeof(VirtualController::PscUnit);
     *data = (VirtualController::PscUnit *)malloc(*count * *size);

@@ -243,8 +243,7 @@ API int GetCurrentUser(int client, char16_t **user)
 API int GetUserList(int client, char16_t **xml)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     std::string s = "<Users>";
     for (const User &u : vc.users)
         s += "<User name=\"" + u.name + "\"/>";

@@ -59,8 +59,6 @@ static std::string location()
     return host;
 }
 
-std::string safety_mode_text();
-
 bool current_value(const std::string &name, const std::string &args, std::string &value)
 {
     if (name == "State")
@@ -111,10 +109,6 @@ void release_all(int client)
         if (vc.master[r] == client)
             set_master(r, -1);
 }
-
-#define CLIENT_OR_FAIL(client) \
-    if (!client_at(client)) \
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.")
 
 API int GetMode(int client, int *mode)
 {

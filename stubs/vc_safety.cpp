@@ -154,8 +154,7 @@ API int SetSafetyConfigurationUnLocked(int client)
 API int ResetSafetyControllerToFactoryDefault(int client)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     safety = { false };
     return RC_OK;
 }
@@ -163,8 +162,7 @@ API int ResetSafetyControllerToFactoryDefault(int client)
 API int GetConfigStatus(int client, int *status)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     *status = safety.present ? safety.status : CFG_ERROR;
     return RC_OK;
 }
@@ -172,8 +170,7 @@ API int GetConfigStatus(int client, int *status)
 API int GetLoadOperationStatus(int client, int *status)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     *status = safety.status == CFG_LOCKED ? LOAD_DECLINED : LOAD_PERMITTED;
     return RC_OK;
 }
@@ -196,8 +193,7 @@ API int SetSafetyMode(int client, int mode)
 API int GetSafetyModeStatus(int client, int *mode)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     *mode = safety_mode;
     return RC_OK;
 }

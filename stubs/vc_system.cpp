@@ -26,8 +26,7 @@ static InstalledSystem *find_system(const std::string &name)
 static int get_string(int client, const std::string &value, char16_t **out)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     *out = dup16(value);
     return RC_OK;
 }
@@ -141,8 +140,7 @@ API int GetInstalledSystems(int client, void **list, int *count)
     Lock l(vc.m);
     *list = nullptr;
     *count = 0;
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     NameList *n = new NameList { {}, 0 };
     for (const InstalledSystem &s : vc.systems)
         n->names.push_back(s.name);
@@ -169,8 +167,7 @@ API int GetSelectedSystem(int client, char16_t **name)
 {
     Lock l(vc.m);
     InstalledSystem *s = selected_system();
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     if (!s)
         return fail(client, RC_SYSTEM_UNSELECTED, "No system is selected.");
     *name = dup16(s->name);
@@ -190,8 +187,7 @@ API int SelectSystem(int client, const char16_t *name)
 API int DeselectSystem(int client)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     vc.selected = -1;
     return RC_OK;
 }
@@ -214,8 +210,7 @@ API int RemoveSystem(int client, const char16_t *name)
 API int GetTime(int client, int *year, int *month, int *day, int *hour, int *min, int *sec, int *ms)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     long long now = vc_now_ms();
     time_t t = (time_t)(now / 1000);
     struct tm tm;
@@ -275,8 +270,7 @@ static bool is_ipv4(const std::string &s)
 API int GetIPSettings(int client, char16_t **address, char16_t **mask, char16_t **gateway, char16_t **mac)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     *address = dup16(vc.ipAddress);
     *mask = dup16(vc.ipMask);
     *gateway = dup16(vc.ipGateway);
@@ -300,8 +294,7 @@ API int SetIPSettings(int client, const char16_t *address, const char16_t *mask,
 API int GetIPMethod(int client, int *method)
 {
     Lock l(vc.m);
-    if (!client_at(client))
-        return fail(client, RC_INVALID_PARAMETERS, "The client is not connected.");
+    CLIENT_OR_FAIL(client);
     *method = vc.ipMethod;
     return RC_OK;
 }

@@ -7,27 +7,19 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Dcl.Tests
 {
-	public class BackupTests : IDisposable
+	public class BackupTests : AdminTest
 	{
-		private readonly Controller _c = new Controller();
 		private readonly string _dir = Path.Combine(Path.GetTempPath(), "dcl-tests-" + Guid.NewGuid().ToString("N"));
 
 		public BackupTests()
 		{
-			_c.Logon(LogonTests.Admin, LogonTests.AdminPassword);
 			Directory.CreateDirectory(_dir);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
-			_c.LogOff();
-			_c.Dispose();
+			base.Dispose();
 			Directory.Delete(_dir, true);
-		}
-
-		private static int Code(Action call)
-		{
-			return Assert.ThrowsAny<GeneralException>(call).HResult;
 		}
 
 		private string MakeBackup(string name)

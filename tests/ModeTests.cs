@@ -7,26 +7,8 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Dcl.Tests
 {
-	public class ModeTests : IDisposable
+	public class ModeTests : AdminTest
 	{
-		private readonly Controller _c = new Controller();
-
-		public ModeTests()
-		{
-			_c.Logon(LogonTests.Admin, LogonTests.AdminPassword);
-		}
-
-		public void Dispose()
-		{
-			_c.LogOff();
-			_c.Dispose();
-		}
-
-		private static int Code(Action call)
-		{
-			return Assert.ThrowsAny<GeneralException>(call).HResult;
-		}
-
 		private void BackToAuto()
 		{
 			_c.SetOperationMode(Controller.OperatingModeType.Auto);

@@ -5,22 +5,19 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Dcl.Tests
 {
-	public class SafetyTests : IDisposable
+	public class SafetyTests : AdminTest
 	{
-		private readonly Controller _c = new Controller();
 		private readonly string _dir = Path.Combine(Path.GetTempPath(), "dcl-tests-" + Guid.NewGuid().ToString("N"));
 
 		public SafetyTests()
 		{
-			_c.Logon(LogonTests.Admin, LogonTests.AdminPassword);
 			Directory.CreateDirectory(_dir);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			_c.ResetSafetyControllerToFactoryDefault();
-			_c.LogOff();
-			_c.Dispose();
+			base.Dispose();
 			Directory.Delete(_dir, true);
 		}
 

@@ -6,26 +6,8 @@ using Xunit;
 
 namespace DRAVEVIO.Robotics.Dcl.Tests
 {
-	public class SystemTests : IDisposable
+	public class SystemTests : AdminTest
 	{
-		private readonly Controller _c = new Controller();
-
-		public SystemTests()
-		{
-			_c.Logon(LogonTests.Admin, LogonTests.AdminPassword);
-		}
-
-		public void Dispose()
-		{
-			_c.LogOff();
-			_c.Dispose();
-		}
-
-		private static int Code(Action call)
-		{
-			return Assert.ThrowsAny<GeneralException>(call).HResult;
-		}
-
 		[Fact]
 		public void Identity()
 		{
