@@ -826,9 +826,7 @@ namespace DRAVEVIO.Robotics.Dcl
 						{
 							++i;
 						}
-						// With i > 2, quoted values shorter than two characters come back empty:
-						// '"ab"' gives "ab", but '"a"' gives "".
-						if(i > 2)
+						if(i > 1)
 							data = taight_data.Substring(1,i-1);
 					}
 					else

@@ -62,6 +62,7 @@ API int Backup(int client, const char16_t *path)
     if (vc.backupRunning)
         return fail(client, RC_RAPID_CMDEXECUTION_BACKUP, "A backup is already running.");
     vc.backupRunning = true;
+    post_data("BackupSub", "", "-BackupEvent Started");
     std::thread(run_backup, fs::path(dir), s->name, s->id).detach();
     return RC_OK;
 }
@@ -100,16 +101,16 @@ static int restore(int client, const std::string &dir, unsigned include, unsigne
         res = RC_INVALID_SYSTEM_NAME, error = "The backup belongs to the system '" + identity["system"] + "'.";
     if (res < 0)
         return fail(client, res, error);
-    if (checkOnly)
-        return RC_OK;
-    for (int ctrl = 0; ctrl < 2; ctrl++)
+    post_data("BackupSub", "", "-BackupEvent Started");
+    for (int ctrl = 0; ctrl < 2 && !checkOnly; ctrl++)
         if (ctrl ? controllerSettings : (include & INCLUDE_CFG) != 0)
             for (auto &p : read_pairs(fs::path(dir) / (ctrl ? ControllerFile : SettingsFile)))
                 if (settings(ctrl).count(p.first))
                     *settings(ctrl)[p.first] = p.second;
     std::error_code ec;
-    if (deleteDir)
+    if (deleteDir && !checkOnly)
         fs::remove_all(dir, ec);
+    post_data("BackupSub", "", "-BackupEvent Finished");
     return RC_OK;
 }
 
@@ -151,6 +152,7 @@ API int SaveDiagnosticsInfo(int client, const char16_t *path)
     std::ofstream out(from16(path));
     if (!client_at(client) || !out)
         return fail(client, RC_INVALID_PARAMETERS, "'" + from16(path) + "' cannot be written.");
+    post_data("SystemDiagnostics", "", "-pstarted");
     out << "system=" << (s ? s->name : "") << "\nstate=" << vc.state << "\nmode=" << vc.mode << "\nspeed=" << vc.speed
         << "\nclients=" << vc.clients.size() << "\n";
     out.close();

@@ -10,35 +10,35 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 	public class BackupTests : AdminTest
 	{
 		private readonly string _dir = Path.Combine(Path.GetTempPath(), "dcl-tests-" + Guid.NewGuid().ToString("N"));
+		private readonly Events<Controller.BackupEventArgs> _finished = new Events<Controller.BackupEventArgs>();
 
 		public BackupTests()
 		{
 			Directory.CreateDirectory(_dir);
+			_c.BackupFinished += _finished.Add;
 		}
 
 		public override void Dispose()
 		{
+			_c.BackupFinished -= _finished.Add;
 			base.Dispose();
 			Directory.Delete(_dir, true);
 		}
 
 		private string MakeBackup(string name)
 		{
-			Events<Controller.BackupEventArgs> done = new Events<Controller.BackupEventArgs>();
-			Controller.BackupEventHandler handler = done.Add;
-			_c.BackupFinished += handler;
 			string dir = Path.Combine(_dir, name);
 			_c.Backup(dir);
 			Assert.True(_c.BackupInProgress);
-			Assert.True(done.Next(e => true).Succeeded);
+			Assert.True(_finished.Next(e => true).Succeeded);
 			Assert.False(_c.BackupInProgress);
-			_c.BackupFinished -= handler;
 			return dir;
 		}
 
 		[Fact]
 		public void Backup()
 		{
+			MakeBackup("first");
 			string dir = MakeBackup("backup");
 			Assert.Contains("id=", File.ReadAllText(Path.Combine(dir, "BACKINFO.txt")));
 		}
@@ -49,14 +49,17 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 			string name = _c.Name;
 			string dir = MakeBackup("restore");
 			_c.CheckRestore(dir, Controller.RestoreInclude.All, Controller.RestoreIgnore.None);
+			Assert.True(_finished.Next(e => true).Succeeded);
 			_c.Name = "Renamed after backup";
 			_c.Restore(dir, Controller.RestoreInclude.All, Controller.RestoreIgnore.None, false);
+			Assert.True(_finished.Next(e => true).Succeeded);
 			Assert.Equal(name, _c.Name);
 
 			_c.SetTimeZone("America/Chicago");
 			_c.Name = "Renamed again";
 			_c.Restore(false, dir, Controller.RestoreInclude.Cfg, Controller.RestoreIncludeControllerSettings.ControllerSettings,
 				Controller.RestoreIgnore.None, true);
+			Assert.True(_finished.Next(e => true).Succeeded);
 			Assert.Equal(name, _c.Name);
 			Assert.NotEqual("America/Chicago", _c.GetTimeZone());
 			Assert.False(Directory.Exists(dir));
@@ -88,6 +91,8 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 			_c.SystemDiagnosticsFinished += handler;
 			string file = Path.Combine(_dir, "diagnostics.txt");
 			_c.SaveDiagnosticsInfo(file);
+			_c.SaveDiagnosticsInfo(file);
+			Assert.Equal((ReturnCodeRobAPI)0, done.Next(e => true).Status);
 			Assert.Equal((ReturnCodeRobAPI)0, done.Next(e => true).Status);
 			Assert.Contains("state=", File.ReadAllText(file));
 			Assert.Equal((int)ReturnCodeRobAPI.INVALID_PARAMETERS,
