@@ -524,14 +524,12 @@ namespace DRAVEVIO.Robotics.Dcl
 						}
 						else
 						{
-							// The placeholder is written as {'0'}, not {0}, so the format call may
-							// not put the event text into this line.
-							DclConsole.WriteLine("[Dcl.Controller] INVALID Backup event status: {'0'}", event_data);
+							DclConsole.WriteLine("[Dcl.Controller] INVALID Backup event status: {0}", event_data);
 						}
 					}
 					else
 					{
-						DclConsole.WriteLine("[Dcl.Controller] INVALID Backup event: {'0'}", event_data);
+						DclConsole.WriteLine("[Dcl.Controller] INVALID Backup event: {0}", event_data);
 					}
 				}
 				else
@@ -653,7 +651,7 @@ namespace DRAVEVIO.Robotics.Dcl
 					}
 					else
 					{
-						DclConsole.WriteLine("[Dcl.Controller] INVALID RMMPrivileges event: {'0'}", privilegesData);
+						DclConsole.WriteLine("[Dcl.Controller] INVALID RMMPrivileges event: {0}", privilegesData);
 					}
 				}
 				else
@@ -754,7 +752,7 @@ namespace DRAVEVIO.Robotics.Dcl
 					}
 					else
 					{
-						DclConsole.WriteLine("[Dcl.Controller] INVALID CFGMastershipChange event: {'0'}", masterStatusData);
+						DclConsole.WriteLine("[Dcl.Controller] INVALID CFGMastershipChange event: {0}", masterStatusData);
 					}
 				}
 			}

@@ -39,6 +39,13 @@ static bool write_settings(const fs::path &file, bool controllerSettings)
     return (bool)out;
 }
 
+/* Posts a backup or restore completion with a running number, so that each one differs from the last. */
+static void post_backup_end(bool ok)
+{
+    static int runs = 0;
+    post_data("BackupSub", "", std::string(ok ? "-BackupEvent Finished " : "-BackupEvent Error ") + std::to_string(++runs));
+}
+
 static void run_backup(fs::path dir, std::string system, std::string id)
 {
     std::this_thread::sleep_for(std::chrono::milliseconds(300));
@@ -49,7 +56,7 @@ static void run_backup(fs::path dir, std::string system, std::string id)
     identity << "system=" << system << "\nid=" << id << "\n";
     bool ok = identity.good() && write_settings(dir / SettingsFile, false) && write_settings(dir / ControllerFile, true);
     vc.backupRunning = false;
-    post_data("BackupSub", "", ok ? "-BackupEvent Finished" : "-BackupEvent Error");
+    post_backup_end(ok);
 }
 
 API int Backup(int client, const char16_t *path)
@@ -62,7 +69,6 @@ API int Backup(int client, const char16_t *path)
     if (vc.backupRunning)
         return fail(client, RC_RAPID_CMDEXECUTION_BACKUP, "A backup is already running.");
     vc.backupRunning = true;
-    post_data("BackupSub", "", "-BackupEvent Started");
     std::thread(run_backup, fs::path(dir), s->name, s->id).detach();
     return RC_OK;
 }
@@ -101,7 +107,6 @@ static int restore(int client, const std::string &dir, unsigned include, unsigne
         res = RC_INVALID_SYSTEM_NAME, error = "The backup belongs to the system '" + identity["system"] + "'.";
     if (res < 0)
         return fail(client, res, error);
-    post_data("BackupSub", "", "-BackupEvent Started");
     for (int ctrl = 0; ctrl < 2 && !checkOnly; ctrl++)
         if (ctrl ? controllerSettings : (include & INCLUDE_CFG) != 0)
             for (auto &p : read_pairs(fs::path(dir) / (ctrl ? ControllerFile : SettingsFile)))
@@ -110,7 +115,7 @@ static int restore(int client, const std::string &dir, unsigned include, unsigne
     std::error_code ec;
     if (deleteDir && !checkOnly)
         fs::remove_all(dir, ec);
-    post_data("BackupSub", "", "-BackupEvent Finished");
+    post_backup_end(true);
     return RC_OK;
 }
 
