@@ -273,9 +273,10 @@ namespace DRAVEVIO.Robotics.Dcl
                ReleaseMaster(MastershipResource.Rapid, true);
                ReleaseMaster(MastershipResource.Cfg, true);
                ret = AdaptController.LogOffUser(_clientId);
-               // The cached user, grant table and user list are cleared, so the next reads fetch
-               // them again for whoever logs on next.
+               // The cached user, grants XML, grant table and user list are cleared, so the next
+               // reads fetch them again for whoever logs on next.
                _currentUser = string.Empty;
+               _grantsXml = string.Empty;
                _grantsHash.Clear();
                _usersXml = String.Empty;
                IsSoftSafety = false;
@@ -523,6 +524,7 @@ namespace DRAVEVIO.Robotics.Dcl
                               }
 						   }
 						}
+						reader.Close();
 					}
 					// XmlTextReader reads forward only, so a second reader over the same XML is
 					// needed to search it again for ApplicationGrant elements.

@@ -11,7 +11,7 @@ namespace DRAVEVIO.Robotics.Dcl
     {
         /// <summary>
         /// Reads nested SubOption elements recursively from the reader's current position, and
-        /// stops at the closing Option or AdditionalOption element.
+        /// stops at the closing Option, AdditionalOption or SubOption element.
         /// </summary>
         private Option[] GetSubOptions(XmlTextReader reader)
         {
@@ -36,10 +36,10 @@ namespace DRAVEVIO.Robotics.Dcl
                         Option o = new Option(_name, subOptions);
                         options.Add(o);
                     }
-                    // A closing SubOption does not end the loop, so suboptions nested in a
-                    // SubOption are still collected by the innermost call until the parent Option
-                    // closes.
-                    if ((reader.NodeType == XmlNodeType.EndElement) && ((reader.Name == "Option") || (reader.Name == "AdditionalOption")))
+                    // A closing SubOption ends the call made for that SubOption, so its siblings
+                    // are collected by the caller; the closing tag the recursive call stopped at
+                    // ends only that call.
+                    else if ((reader.NodeType == XmlNodeType.EndElement) && ((reader.Name == "Option") || (reader.Name == "AdditionalOption") || (reader.Name == "SubOption")))
                         break;
                 }
                 newarr = ToOptionArray(options);

@@ -880,8 +880,7 @@ namespace DRAVEVIO.Robotics.Dcl
 								try
 								{
 									// If the second or third Subscribe throws, the earlier ones
-									// stay registered, and the exception is rethrown to the
-									// caller.
+									// are ended, and the exception is rethrown to the caller.
 									_eServer.Subscribe(ref _subMasterCFG);
 									_eServer.Subscribe(ref _subMasterRAPID);
 									_eServer.Subscribe(ref _subMasterMOTION);
@@ -907,6 +906,9 @@ namespace DRAVEVIO.Robotics.Dcl
 								}
 								catch(GeneralException ex)
 								{
+									_eServer.Unsubscribe(_subMasterCFG);
+									_eServer.Unsubscribe(_subMasterRAPID);
+									_eServer.Unsubscribe(_subMasterMOTION);
 									ExceptionHelp.ReThrowException(this, "add CFGMastershipChange", ex);
 								}
 							}

@@ -760,14 +760,12 @@ namespace DRAVEVIO.Robotics.Dcl
         /// </summary>
         public IOConfiguration LoadIOXMLFileDetails(string path)
         {
-            // The path argument is never used. The controller receives two warm-start requests,
-            // one through Restart(), which swallows its errors, and one direct call whose
-            // exception goes to the catch blocks.
+            // The path argument is never used. The controller receives one warm-start request,
+            // through Restart(), which swallows its errors.
             _objIOConfiguration = new IOConfiguration();
             try
             {
                 Restart();
-                AdaptController.Restart(_clientId, RestartModeType.WarmStart);
                 return _objIOConfiguration;
             }
             catch (GeneralException genEx)

@@ -228,6 +228,13 @@ namespace DRAVEVIO.Robotics.Dcl
 								}
 							}
 						}
+						else
+						{
+							// A failed connect leaves this instance uncounted, and its finalizer
+							// must not count it down, so the next constructor connects again.
+							_noOfInstances--;
+							GC.SuppressFinalize(this);
+						}
 					}
 				}
 			}
@@ -304,6 +311,7 @@ namespace DRAVEVIO.Robotics.Dcl
 									{
 										_eServer.Unsubscribe(objSubscription);
 									}
+									objSubscription = null;
 									lock (_lockNetConnection)
 									{
 										if (_subNetscan != null)
@@ -369,6 +377,11 @@ namespace DRAVEVIO.Robotics.Dcl
 										_eServer.Unsubscribe(objSubscription);
 									}
 									objSubscription = _subSpeed;
+									if (objSubscription != null)
+									{
+										_eServer.Unsubscribe(objSubscription);
+									}
+									objSubscription = _subEnergyState;
 									if (objSubscription != null)
 									{
 										_eServer.Unsubscribe(objSubscription);

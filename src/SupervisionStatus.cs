@@ -283,7 +283,7 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <returns>A string instance.</returns>
         public override string ToString()
         {
-            return LastSafetyViolation.ToString() + "\n" +
+            return LastSafetyViolation + "\n" +
                 "DriveModuleId: " + this.DriveModuleId.ToString() +
                 ",\nIsSynchronized: " + this.IsSynchronized.ToString() +
                 ",\nToolId: " + this.ToolId.ToString() +

@@ -26,7 +26,8 @@ static std::vector<InstalledSystem> factory_systems()
         { "Cell_1", "7E3C10A2-4B1D-4C7E-9F21-0A5B6C7D8E01", "VC-KEY-1001-2002", "VC-10042", "ControllerSoftware",
           6, 15, 2, 7,
           { { "RW-LANG", "English", { { "RW-LANG-DE", "German", {} } } },
-            { "SOSAF", "Soft safety", { { "SOSAF-ZONE", "Zone supervision", { { "SOSAF-ZONE-TOOL", "Tool zones", {} } } } } },
+            { "SOSAF", "Soft safety", { { "SOSAF-ZONE", "Zone supervision", { { "SOSAF-ZONE-TOOL", "Tool zones", {} } } },
+                                        { "SOSAF-SPEED", "Speed supervision", {} } } },
             { "DRV-1", "Drive module 1", {} } },
           { { "EXT-WELD", "Arc welding", {} } } },
         { "Cell_2", "2B9D44F0-17A3-4E55-8C6A-3F0E1D2C3B02", "VC-KEY-3003-4004", "VC-20077", "ControllerSoftware",
@@ -122,9 +123,16 @@ static int connect_client(int *client, uint32_t *netId, int *type, int *level)
     return RC_OK;
 }
 
+/* This controller answers at "/", the local controller, and at "/" + a system's id. */
 API int Connect(const char16_t *url, int *client, uint32_t *netId, int *type, int *level)
 {
     Lock l(vc.m);
+    std::string u = from16(url);
+    bool known = u == "/";
+    for (const InstalledSystem &s : vc.systems)
+        known = known || u == "/" + s.id;
+    if (!known)
+        return fail(-1, RC_INVALID_PARAMETERS, "No controller answers at '" + u + "'.");
     return connect_client(client, netId, type, level);
 }
 

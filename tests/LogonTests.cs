@@ -23,9 +23,13 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 		[Fact]
 		public void ConnectAutoLoginAndDisconnectWithTheLastInstance()
 		{
+			string url = DclBase.ControllerUrl;
 			DclBase.AutoLogin = true;
 			try
 			{
+				DclBase.ControllerUrl = "/nowhere";
+				Assert.Equal((int)ReturnCodeRobAPI.INVALID_PARAMETERS, Assert.Throws<GeneralException>(() => new Controller()).HResult);
+				DclBase.ControllerUrl = url;
 				Controller first = new Controller();
 				Controller second = new Controller();
 				Assert.True(first.ReConnect());
@@ -90,6 +94,7 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 				Assert.Equal("read", c.CheckUASRights("UAS_APP_OPERATOR_VIEW").Value);
 				Assert.Equal(5, c.GetUserGrants(string.Empty).Length);
 				c.LogOff();
+				Assert.Throws<GeneralException>(() => c.CheckUASRights("UAS_APP_OPERATOR_VIEW"));
 
 				c.Logon(Admin, AdminPassword);
 				Assert.NotNull(c.CheckUASRights(UASGrant.ModifyConfiguration));

@@ -104,7 +104,7 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 			_c.NetConnection += handler;
 			Assert.NotNull(_c.LoadIOXMLFileDetails(Path.Combine(_dir, "io.xml")));
 			net.Next(e => e.Status == ConnectionStatus.Restarting);
-			net.Next(e => e.Status == ConnectionStatus.Connected);
+			Assert.Equal(ConnectionStatus.Connected, net.Next(e => true).Status);
 			_c.NetConnection -= handler;
 		}
 
@@ -112,6 +112,7 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 		public void SupervisionStatus()
 		{
 			SupervisionStatus status = new SupervisionStatus();
+			Assert.Contains("DriveModuleId: 0", status.ToString());
 			_c.SyncSoftware(0);
 			Assert.Equal(0, _c.GetSafetySupervisionStatus(1, true, ref status));
 			Assert.Equal(1, status.DriveModuleId);

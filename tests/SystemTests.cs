@@ -40,7 +40,7 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 			Assert.Equal(new[] { "English", "Soft safety", "Drive module 1", "Arc welding" }, _c.InstalledOptions);
 			Controller.Option[] options;
 			Assert.Equal(4, _c.GetInstalledOptions(out options));
-			Assert.Equal("Zone supervision", options[1].SubOptions[0].Name);
+			Assert.Equal(new[] { "Zone supervision", "Speed supervision" }, Array.ConvertAll(options[1].SubOptions, o => o.Name));
 			Assert.Equal("Tool zones", options[1].SubOptions[0].SubOptions[0].Name);
 			Assert.True(_c.IsOptionPresent("SOSAF"));
 			Assert.False(_c.IsOptionPresent("NoSuchOption"));
