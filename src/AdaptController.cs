@@ -579,7 +579,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			devices = null;
 			try
 			{
-				IntPtr data = new IntPtr(0);
+				IntPtr data = IntPtr.Zero;
 				int size = 0;
                 int iCount = 0;
 				res = GetStorageDevices(client, ref data, ref iCount, ref size);
@@ -632,7 +632,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			int res = 0;
 			try
 			{
-				IntPtr data = new IntPtr(0);
+				IntPtr data = IntPtr.Zero;
 				int size = 0;
                 int iCount = 0;
 				res = GetPSCUnits(client, ref data, ref iCount, ref size);
@@ -820,7 +820,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			string err = string.Format("RobAPI return code: {0}", hRes.ToString());
 			try
 			{
-				IntPtr errName = new IntPtr(0);
+				IntPtr errName = IntPtr.Zero;
 				if (AdaptController.GetLastErrorInfo(client, ref errName) >= 0)
 				{
 					err = Marshal.PtrToStringUni(errName);
@@ -842,7 +842,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			string err = string.Format("RobAPI return code: {0}", hRes.ToString());
 			try
 			{
-				IntPtr errName = new IntPtr(0);
+				IntPtr errName = IntPtr.Zero;
 				if (AdaptController.GetLastErrorInfoGeneral(ref errName) >= 0)
 				{
 					err = Marshal.PtrToStringUni(errName);

@@ -107,7 +107,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			// On failure or a null buffer the result stays null, so callers must check for null.
 			result=null;
 			// the buffer as returned by the unmanaged code
-			IntPtr nptr=new IntPtr(0);
+			IntPtr nptr=IntPtr.Zero;
 			//call the unmanaged code
 			Int32 hr=GetInfoEx(netid, ref nptr);
 			// if successful

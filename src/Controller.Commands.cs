@@ -898,7 +898,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				{
 					// The pointer starts at zero and is only read and freed when the call
 					// succeeds.
-					IntPtr ptr = new IntPtr(0);
+					IntPtr ptr = IntPtr.Zero;
 					retVal = AdaptController.GetName(_clientId, ref ptr);
 					if (retVal >= 0)
 					{
@@ -961,7 +961,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				{
 					// The same pattern as Name applies: the pointer is only read and freed on
 					// success.
-					IntPtr ptr = new IntPtr(0);
+					IntPtr ptr = IntPtr.Zero;
 					retVal = AdaptController.GetID(_clientId, ref ptr);
 					if (retVal >= 0)
 					{

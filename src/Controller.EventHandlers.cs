@@ -130,9 +130,9 @@ namespace DRAVEVIO.Robotics.Dcl
 						listeners = null;
 						AutoCondition[] conditions = null;
 						Controller.OperatingModeType mode = DRAVEVIO.Robotics.Dcl.Controller.OperatingModeType.Unknown; // Default value
-						// Passed by ref, so the zero value is what listeners get if the adapter
+						// Passed by ref, so Once is what listeners get if the adapter
 						// leaves it unchanged.
-						ExecutionCycle cycle = (ExecutionCycle)0;	// Default value
+						ExecutionCycle cycle = ExecutionCycle.Once;	// Default value
 						lock(_lockMode)
 						{
 							if (_evtMode != null)

@@ -176,7 +176,7 @@ namespace DRAVEVIO.Robotics.Dcl
             int err = 0;
             try
             {
-                IntPtr bStr = new IntPtr(0);
+                IntPtr bStr = IntPtr.Zero;
                 if (String.IsNullOrEmpty(systemName))
                     err = AdaptController.GetVersionInfo(_clientId, infoType, out bStr);
                 else

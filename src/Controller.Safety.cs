@@ -152,11 +152,11 @@ namespace DRAVEVIO.Robotics.Dcl
                         // Status 1 means Connected whatever the sub-status is. Otherwise,
                         // sub-status 4 means Restarting, and anything else means Disconnected. For
                         // example, "id;0;4" gives Restarting and "id;0;2" gives Disconnected.
-                        if (netStatus == 1)
+                        if (netStatus == (int)NetEventStatus.CtrlAvailable)
                         {
                             connectionStatus = ConnectionStatus.Connected;
                         }
-                        else if (netSubStatus == 4)
+                        else if (netSubStatus == (int)NetEventReason.CtrlLostRestart)
                         {
                             connectionStatus = ConnectionStatus.Restarting;
                         }
@@ -419,14 +419,14 @@ namespace DRAVEVIO.Robotics.Dcl
 
                 // Every pointer starts at zero so that a failing native call leaves null pointers.
                 // PtrToStringUni then returns null instead of reading a random address.
-                IntPtr valBy = new IntPtr(0);
-                IntPtr valDate = new IntPtr(0);
-                IntPtr crsBy = new IntPtr(0);
-                IntPtr crsDate = new IntPtr(0);
-                IntPtr locBy = new IntPtr(0);
-                IntPtr locDate = new IntPtr(0);
-                IntPtr cfgName = new IntPtr(0);
-                IntPtr pdata = new IntPtr(0);
+                IntPtr valBy = IntPtr.Zero;
+                IntPtr valDate = IntPtr.Zero;
+                IntPtr crsBy = IntPtr.Zero;
+                IntPtr crsDate = IntPtr.Zero;
+                IntPtr locBy = IntPtr.Zero;
+                IntPtr locDate = IntPtr.Zero;
+                IntPtr cfgName = IntPtr.Zero;
+                IntPtr pdata = IntPtr.Zero;
                 int dataSize = 0;
 
                 result = AdaptController.GetCreationInfo(_clientId, ref creationInfo, ref validationInfo, ref lockInfo, ref configVersion, ref pdata, ref dataSize,
@@ -647,14 +647,14 @@ namespace DRAVEVIO.Robotics.Dcl
                 RobScorchConfigValidationInfo validationInfo = new RobScorchConfigValidationInfo();
                 RobScorchConfigLockInfo lockInfo = new RobScorchConfigLockInfo();
 
-                IntPtr valBy = new IntPtr(0);
-                IntPtr valDate = new IntPtr(0);
-                IntPtr crsBy = new IntPtr(0);
-                IntPtr crsDate = new IntPtr(0);
-                IntPtr locBy = new IntPtr(0);
-                IntPtr locDate = new IntPtr(0);
-                IntPtr cfgName = new IntPtr(0);
-                IntPtr pdata = new IntPtr(0);
+                IntPtr valBy = IntPtr.Zero;
+                IntPtr valDate = IntPtr.Zero;
+                IntPtr crsBy = IntPtr.Zero;
+                IntPtr crsDate = IntPtr.Zero;
+                IntPtr locBy = IntPtr.Zero;
+                IntPtr locDate = IntPtr.Zero;
+                IntPtr cfgName = IntPtr.Zero;
+                IntPtr pdata = IntPtr.Zero;
                 int dataSize = 0;
 
                 // This follows the same order as the safety overload: call into native code,

@@ -109,9 +109,9 @@ namespace DRAVEVIO.Robotics.Dcl
 		}
 
 		/// <summary>
-		/// Implicit values run from 0 (CtrlNew) to 9 (CtrlReconnected), so CtrlLostRestart is 4.
-		/// OnNet compares the raw reason with the literal 4, so inserting or reordering members
-		/// here breaks that match silently.
+		/// Implicit values run from 0 (CtrlNew) to 9 (CtrlReconnected), so CtrlLostRestart is 4,
+		/// the raw reason that OnNet compares with; inserting or reordering members here changes
+		/// that match.
 		/// </summary>
 		private enum NetEventReason
 		{

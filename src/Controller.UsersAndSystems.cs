@@ -27,7 +27,7 @@ namespace DRAVEVIO.Robotics.Dcl
                if (_systemName.Length == 0)
                {
                   string name = string.Empty;
-                  IntPtr pStr = new IntPtr(0);
+                  IntPtr pStr = IntPtr.Zero;
                   // A negative return code is an error. It is not handled here but after the catch
                   // block, so native failures and managed exceptions are reported separately.
                   if ((ret = AdaptController.GetSystemName(_clientId, ref pStr)) >= 0) //OK
@@ -180,7 +180,7 @@ namespace DRAVEVIO.Robotics.Dcl
                   if(_bFirstConnect)
                   {
                      string systemUrl = string.Empty;
-                     IntPtr pStr = new IntPtr(0);
+                     IntPtr pStr = IntPtr.Zero;
                      // This assignment replaces the RegisterClient result. If GetSystemId fails,
                      // ret stays negative, LogonUser is skipped, and the failure is reported
                      // below.
@@ -893,7 +893,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				int ret = 0;
 				try
 				{
-					IntPtr pStr = new IntPtr(0);
+					IntPtr pStr = IntPtr.Zero;
    					ret = AdaptController.GetSelectedSystem(_clientId,ref pStr);
 					if (ret >= 0) //OK
 					{

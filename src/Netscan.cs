@@ -301,17 +301,15 @@ namespace DRAVEVIO.Robotics.Dcl
 					// calculate Status
 					ConnectionStatus stat = ConnectionStatus.Disconnected;
 					// 1: controller available
-					if (iStatus == 1)
+					if (iStatus == (int)NetEventStatus.Available)
 					{
-						// Status 1 matches NetEventStatus.CtrlAvailable. Any other status falls
-						// through to the reason checks.
+						// Any other status falls through to the reason checks.
 						stat = ConnectionStatus.Connected;
 					}
 					// 4: controller lost because of restart
-					else if (iReason == 4)
+					else if (iReason == (int)NetEventReason.LostRestart)
 					{
-						// Reason 4 matches NetEventReason.CtrlLostRestart. It is checked only when
-						// the controller is not available.
+						// It is checked only when the controller is not available.
 						stat = ConnectionStatus.Restarting;
 					}
 					else
