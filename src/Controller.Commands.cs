@@ -236,7 +236,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		}
 		#endregion
 
-		#region Network
+		#region Safety supervision status
 
 		/// <summary>
 		/// Returns null rather than an empty array when the native side supplied no buffer. The
@@ -276,19 +276,19 @@ namespace DRAVEVIO.Robotics.Dcl
 
 		public int GetSafetySupervisionStatus(short driveModuleId, bool getLastViolation, ref SupervisionStatus status)
 		{
-			IntPtr MaxDeviationAxisPtr = IntPtr.Zero;
-			IntPtr MaxSpeedAxisPtr = IntPtr.Zero;
-			IntPtr MaxSafeVelocityAxisPtr = IntPtr.Zero;
-			IntPtr CurrentDeviationAxisPtr = IntPtr.Zero;
-			IntPtr CurrentSpeedAxisPtr = IntPtr.Zero;
-			IntPtr CurrentSafeVelocityAxisPtr = IntPtr.Zero;
-			IntPtr SafeVelocityReducedBySpeedAxisPtr = IntPtr.Zero;
-			IntPtr MaxDeviationNormPtr = IntPtr.Zero;
-			IntPtr MaxSpeedNormPtr = IntPtr.Zero;
-			IntPtr MaxSafeVelocityNormPtr = IntPtr.Zero;
-			IntPtr CurrentDeviationNormPtr = IntPtr.Zero;
-			IntPtr CurrentSpeedNormPtr = IntPtr.Zero;
-			IntPtr CurrentSafeVelocityNormPtr = IntPtr.Zero;
+			IntPtr upperArmInViolationStatusPtr = IntPtr.Zero;
+			IntPtr toolPositionViolationStatusPtr = IntPtr.Zero;
+			IntPtr toolPositionActiveStatusPtr = IntPtr.Zero;
+			IntPtr toolSpeedViolationStatusPtr = IntPtr.Zero;
+			IntPtr toolSpeedActiveStatusPtr = IntPtr.Zero;
+			IntPtr axisRangeViolationStatusPtr = IntPtr.Zero;
+			IntPtr axisRangeActiveStatusPtr = IntPtr.Zero;
+			IntPtr violatingSsvIdPtr = IntPtr.Zero;
+			IntPtr axesPositionsPtr = IntPtr.Zero;
+			IntPtr axesSpeedsPtr = IntPtr.Zero;
+			IntPtr tcpPtr = IntPtr.Zero;
+			IntPtr flangePositionPtr = IntPtr.Zero;
+			IntPtr flangeOrientationPtr = IntPtr.Zero;
 
 			// This starts negative, so the method returns a failure code unless the native call is
 			// reached and succeeds.
@@ -296,86 +296,86 @@ namespace DRAVEVIO.Robotics.Dcl
 
 			try
 			{
-				int nOfAxes = 0;
-				bool driveIdExist = false;
-				short pathId = 0;
+				int violationNumber = 0;
+				bool isSynchronized = false;
+				short toolId = 0;
 				RobScorchViolationType lastViolationType = RobScorchViolationType.RobScorchViolationTypeUndefined;
-				int lastViolationTimestamp = 0;
+				int lastViolatedSupervisionId = 0;
 				// Every result buffer holds 32 elements. The count variables start at that
 				// capacity, and the native call may lower them to the number of valid entries.
-				int MaxDeviationNormCount = 32;
-				int MaxSpeedNormCount = 32;
-				int MaxSafeVelocityNormCount = 32;
-				int CurrentDeviationNormCount = 32;
-				int CurrentSpeedNormCount = 32;
-				int CurrentSafeVelocityNormCount = 32;
-				int MaxDeviationAxisCount = 32;
-				int MaxSpeedAxisCount = 32;
-				int MaxSafeVelocityAxisCount = 32;
-				int CurrentDeviationAxisCount = 32;
-				int CurrentSpeedAxisCount = 32;
-				int CurrentSafeVelocityAxisCount = 32;
-				int SafeVelocityReducedBySpeedAxisCount = 32;
+				int violatingSsvIdCount = 32;
+				int axesPositionsCount = 32;
+				int axesSpeedsCount = 32;
+				int tcpCount = 32;
+				int flangePositionCount = 32;
+				int flangeOrientationCount = 32;
+				int upperArmInViolationStatusCount = 32;
+				int toolPositionViolationStatusCount = 32;
+				int toolPositionActiveStatusCount = 32;
+				int toolSpeedViolationStatusCount = 32;
+				int toolSpeedActiveStatusCount = 32;
+				int axisRangeViolationStatusCount = 32;
+				int axisRangeActiveStatusCount = 32;
 				
 				// Buffers are sized from the element type times the count. 32 Int32 values take
 				// 128 bytes and 32 doubles take 256 bytes.
-				MaxDeviationNormPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * MaxDeviationNormCount);		
-				MaxSpeedNormPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * MaxSpeedNormCount);		
-				MaxSafeVelocityNormPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * MaxSafeVelocityNormCount);		
-				CurrentDeviationNormPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * CurrentDeviationNormCount);		
-				CurrentSpeedNormPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * CurrentSpeedNormCount);		
-				CurrentSafeVelocityNormPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * CurrentSafeVelocityNormCount);		
-				MaxDeviationAxisPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * MaxDeviationAxisCount);		
-				MaxSpeedAxisPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * MaxSpeedAxisCount);		
-				MaxSafeVelocityAxisPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * MaxSafeVelocityAxisCount);		
-				CurrentDeviationAxisPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * CurrentDeviationAxisCount);		
-				CurrentSpeedAxisPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * CurrentSpeedAxisCount);		
-				CurrentSafeVelocityAxisPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * CurrentSafeVelocityAxisCount);		
-				SafeVelocityReducedBySpeedAxisPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * SafeVelocityReducedBySpeedAxisCount);
+				violatingSsvIdPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * violatingSsvIdCount);		
+				axesPositionsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * axesPositionsCount);		
+				axesSpeedsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * axesSpeedsCount);		
+				tcpPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * tcpCount);		
+				flangePositionPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * flangePositionCount);		
+				flangeOrientationPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(double)) * flangeOrientationCount);		
+				upperArmInViolationStatusPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * upperArmInViolationStatusCount);		
+				toolPositionViolationStatusPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * toolPositionViolationStatusCount);		
+				toolPositionActiveStatusPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * toolPositionActiveStatusCount);		
+				toolSpeedViolationStatusPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * toolSpeedViolationStatusCount);		
+				toolSpeedActiveStatusPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * toolSpeedActiveStatusCount);		
+				axisRangeViolationStatusPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * axisRangeViolationStatusCount);		
+				axisRangeActiveStatusPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)) * axisRangeActiveStatusCount);
 				
 				// The drive module id is passed zero-based here, while callers use one-based ids.
 				// Each buffer is passed as its capacity, then a count by ref that the call may
 				// overwrite with the number of elements it actually filled, then the pointer
 				// itself.
 				retVal = AdaptController.GetSafetySupervisionStatus(
-					_clientId, (short)(driveModuleId - 1), getLastViolation, MaxSpeedNormCount, ref MaxSpeedNormCount, ref MaxSpeedNormPtr,
-					MaxSafeVelocityNormCount, ref MaxSafeVelocityNormCount, ref MaxSafeVelocityNormPtr, CurrentDeviationNormCount, ref CurrentDeviationNormCount,
-					ref CurrentDeviationNormPtr, CurrentSpeedNormCount, ref CurrentSpeedNormCount, ref CurrentSpeedNormPtr, CurrentSafeVelocityNormCount,
-					ref CurrentSafeVelocityNormCount, ref CurrentSafeVelocityNormPtr,
-					ref nOfAxes, ref lastViolationType, ref lastViolationTimestamp,
-					ref driveIdExist, ref pathId, ref driveModuleId, MaxDeviationNormCount, ref MaxDeviationNormCount, ref MaxDeviationNormPtr,
-					MaxDeviationAxisCount, ref MaxDeviationAxisCount, ref MaxDeviationAxisPtr,
-					MaxSpeedAxisCount, ref MaxSpeedAxisCount, ref MaxSpeedAxisPtr, MaxSafeVelocityAxisCount,
-					ref MaxSafeVelocityAxisCount, ref MaxSafeVelocityAxisPtr, CurrentDeviationAxisCount, ref CurrentDeviationAxisCount,
-					ref CurrentDeviationAxisPtr, CurrentSpeedAxisCount, ref CurrentSpeedAxisCount, ref CurrentSpeedAxisPtr, CurrentSafeVelocityAxisCount,
-					ref CurrentSafeVelocityAxisCount, ref CurrentSafeVelocityAxisPtr, SafeVelocityReducedBySpeedAxisCount, ref SafeVelocityReducedBySpeedAxisCount,
-					ref SafeVelocityReducedBySpeedAxisPtr);
+					_clientId, (short)(driveModuleId - 1), getLastViolation, axesPositionsCount, ref axesPositionsCount, ref axesPositionsPtr,
+					axesSpeedsCount, ref axesSpeedsCount, ref axesSpeedsPtr, tcpCount, ref tcpCount,
+					ref tcpPtr, flangePositionCount, ref flangePositionCount, ref flangePositionPtr, flangeOrientationCount,
+					ref flangeOrientationCount, ref flangeOrientationPtr,
+					ref violationNumber, ref lastViolationType, ref lastViolatedSupervisionId,
+					ref isSynchronized, ref toolId, ref driveModuleId, violatingSsvIdCount, ref violatingSsvIdCount, ref violatingSsvIdPtr,
+					upperArmInViolationStatusCount, ref upperArmInViolationStatusCount, ref upperArmInViolationStatusPtr,
+					toolPositionViolationStatusCount, ref toolPositionViolationStatusCount, ref toolPositionViolationStatusPtr, toolPositionActiveStatusCount,
+					ref toolPositionActiveStatusCount, ref toolPositionActiveStatusPtr, toolSpeedViolationStatusCount, ref toolSpeedViolationStatusCount,
+					ref toolSpeedViolationStatusPtr, toolSpeedActiveStatusCount, ref toolSpeedActiveStatusCount, ref toolSpeedActiveStatusPtr, axisRangeViolationStatusCount,
+					ref axisRangeViolationStatusCount, ref axisRangeViolationStatusPtr, axisRangeActiveStatusCount, ref axisRangeActiveStatusCount,
+					ref axisRangeActiveStatusPtr);
 
 				if (retVal >= 0)
 				{
-					// The drive module id and path id come back zero-based and are shifted to
+					// The drive module id and tool id come back zero-based and are shifted to
 					// one-based, so module 0 is reported as 1. Each array is copied with the count
 					// the native call returned, not the 32-element capacity.
 					status = new SupervisionStatus(
 						(short)(driveModuleId + 1),
-						driveIdExist,
-						nOfAxes,
-						(short)(pathId + 1),
-						GetManagedBoolArrayCopy(MaxDeviationAxisPtr, MaxDeviationAxisCount),
-						GetManagedBoolArrayCopy(MaxSpeedAxisPtr, MaxSpeedAxisCount),
-						GetManagedBoolArrayCopy(MaxSafeVelocityAxisPtr, MaxSafeVelocityAxisCount),
-						GetManagedBoolArrayCopy(CurrentDeviationAxisPtr, CurrentDeviationAxisCount),
-						GetManagedBoolArrayCopy(CurrentSpeedAxisPtr, CurrentSpeedAxisCount),
-						GetManagedBoolArrayCopy(CurrentSafeVelocityAxisPtr, CurrentSafeVelocityAxisCount),
-						GetManagedBoolArrayCopy(SafeVelocityReducedBySpeedAxisPtr, SafeVelocityReducedBySpeedAxisCount),
+						isSynchronized,
+						violationNumber,
+						(short)(toolId + 1),
+						GetManagedBoolArrayCopy(upperArmInViolationStatusPtr, upperArmInViolationStatusCount),
+						GetManagedBoolArrayCopy(toolPositionViolationStatusPtr, toolPositionViolationStatusCount),
+						GetManagedBoolArrayCopy(toolPositionActiveStatusPtr, toolPositionActiveStatusCount),
+						GetManagedBoolArrayCopy(toolSpeedViolationStatusPtr, toolSpeedViolationStatusCount),
+						GetManagedBoolArrayCopy(toolSpeedActiveStatusPtr, toolSpeedActiveStatusCount),
+						GetManagedBoolArrayCopy(axisRangeViolationStatusPtr, axisRangeViolationStatusCount),
+						GetManagedBoolArrayCopy(axisRangeActiveStatusPtr, axisRangeActiveStatusCount),
 						lastViolationType,
-						lastViolationTimestamp,
-						GetManagedBoolArrayCopy(MaxDeviationNormPtr, MaxDeviationNormCount),
-						GetManagedDoubleArrayCopy(MaxSpeedNormPtr, MaxSpeedNormCount),
-						GetManagedDoubleArrayCopy(MaxSafeVelocityNormPtr, MaxSafeVelocityNormCount),
-						GetManagedDoubleArrayCopy(CurrentDeviationNormPtr, CurrentDeviationNormCount),
-						GetManagedDoubleArrayCopy(CurrentSpeedNormPtr, CurrentSpeedNormCount),
-						GetManagedDoubleArrayCopy(CurrentSafeVelocityNormPtr, CurrentSafeVelocityNormCount));
+						lastViolatedSupervisionId,
+						GetManagedBoolArrayCopy(violatingSsvIdPtr, violatingSsvIdCount),
+						GetManagedDoubleArrayCopy(axesPositionsPtr, axesPositionsCount),
+						GetManagedDoubleArrayCopy(axesSpeedsPtr, axesSpeedsCount),
+						GetManagedDoubleArrayCopy(tcpPtr, tcpCount),
+						GetManagedDoubleArrayCopy(flangePositionPtr, flangePositionCount),
+						GetManagedDoubleArrayCopy(flangeOrientationPtr, flangeOrientationCount));
 				}
 			}
 			catch (GeneralException ex)
@@ -391,39 +391,39 @@ namespace DRAVEVIO.Robotics.Dcl
 				// All buffers are freed here whether the call succeeded, failed or threw. The zero
 				// checks cover an allocation that failed partway, which leaves later pointers
 				// unset.
-				if (MaxSafeVelocityNormPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(MaxSafeVelocityNormPtr);
-				if (MaxDeviationNormPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(MaxDeviationNormPtr);
-				if (MaxSpeedNormPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(MaxSpeedNormPtr);
-				if (CurrentDeviationNormPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(CurrentDeviationNormPtr);
-				if (CurrentSpeedNormPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(CurrentSpeedNormPtr);
-				if (CurrentSafeVelocityNormPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(CurrentSafeVelocityNormPtr);
+				if (axesSpeedsPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(axesSpeedsPtr);
+				if (violatingSsvIdPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(violatingSsvIdPtr);
+				if (axesPositionsPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(axesPositionsPtr);
+				if (tcpPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(tcpPtr);
+				if (flangePositionPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(flangePositionPtr);
+				if (flangeOrientationPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(flangeOrientationPtr);
 
-				if (MaxDeviationAxisPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(MaxDeviationAxisPtr);
-				if (MaxSpeedAxisPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(MaxSpeedAxisPtr);
-				if (MaxSafeVelocityAxisPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(MaxSafeVelocityAxisPtr);
-				if (CurrentSpeedAxisPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(CurrentSpeedAxisPtr);
-				if (CurrentDeviationAxisPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(CurrentDeviationAxisPtr);
-				if (CurrentSafeVelocityAxisPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(CurrentSafeVelocityAxisPtr);
-				if (SafeVelocityReducedBySpeedAxisPtr != IntPtr.Zero)
-					Marshal.FreeHGlobal(SafeVelocityReducedBySpeedAxisPtr);
+				if (upperArmInViolationStatusPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(upperArmInViolationStatusPtr);
+				if (toolPositionViolationStatusPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(toolPositionViolationStatusPtr);
+				if (toolPositionActiveStatusPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(toolPositionActiveStatusPtr);
+				if (toolSpeedActiveStatusPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(toolSpeedActiveStatusPtr);
+				if (toolSpeedViolationStatusPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(toolSpeedViolationStatusPtr);
+				if (axisRangeViolationStatusPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(axisRangeViolationStatusPtr);
+				if (axisRangeActiveStatusPtr != IntPtr.Zero)
+					Marshal.FreeHGlobal(axisRangeActiveStatusPtr);
 			}
 
 			return retVal;
 		}
 
-		#endregion Network
+		#endregion Safety supervision status
 
 		#region Set/Get
 
