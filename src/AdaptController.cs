@@ -599,13 +599,11 @@ namespace DRAVEVIO.Robotics.Dcl
 						StorageDeviceInfo info = new StorageDeviceInfo(
 							Marshal.PtrToStringUni(robStorageDevice.namePtr),
 							robStorageDevice.deviceType,
-							robStorageDevice.enabled == 0 ? false : true,
-							robStorageDevice.readOnly == 0 ? false : true,
-							robStorageDevice.show == 0 ? false : true);
+							robStorageDevice.enabled != 0,
+							robStorageDevice.readOnly != 0,
+							robStorageDevice.show != 0);
 						devices[i] = info;
-						long tmp = o.ToInt64();
-						tmp += size;
-						o = new IntPtr(tmp);
+						o = IntPtr.Add(o, size);
 					}
 					// The whole native array is released once, after every name string has been
 					// copied into managed memory; freeing earlier would leave namePtr dangling.
@@ -793,9 +791,7 @@ namespace DRAVEVIO.Robotics.Dcl
 						RobAutoCondition cond = (RobAutoCondition)Marshal.PtrToStructure(o, typeof(RobAutoCondition));
 						conditions[i].Type = cond.type;
 						conditions[i].Config = cond.config;
-						long tmp = o.ToInt64();
-						tmp += size;
-						o = new IntPtr(tmp);
+						o = IntPtr.Add(o, size);
 					}
 					// The native block is freed only when count is positive, after all records
 					// have been copied.
@@ -817,7 +813,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		/// </summary>
 		internal static string GetLastError(int client, int hRes)
 		{
-			string err = string.Format("RobAPI return code: {0}", hRes.ToString());
+			string err = string.Format("RobAPI return code: {0}", hRes);
 			try
 			{
 				IntPtr errName = IntPtr.Zero;
@@ -839,7 +835,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		/// </summary>
 		internal static string GetLastErrorGeneral(int hRes)
 		{
-			string err = string.Format("RobAPI return code: {0}", hRes.ToString());
+			string err = string.Format("RobAPI return code: {0}", hRes);
 			try
 			{
 				IntPtr errName = IntPtr.Zero;

@@ -485,8 +485,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             try
             {
-                int result = AdaptController.SetSafetyConfigurationValidated(_clientId, validatedBy);
-                return result;
+                return AdaptController.SetSafetyConfigurationValidated(_clientId, validatedBy);
             }
             catch (GeneralException genEx)
             {
@@ -506,8 +505,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             try
             {
-                int result = AdaptController.SetSafetyConfigurationNotValidated(_clientId);
-                return result;
+                return AdaptController.SetSafetyConfigurationNotValidated(_clientId);
             }
             catch (GeneralException genEx)
             {
@@ -527,8 +525,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             try
             {
-                int result = AdaptController.SetSafetyConfigurationLocked(_clientId, lockedBy);
-                return result;
+                return AdaptController.SetSafetyConfigurationLocked(_clientId, lockedBy);
             }
             catch (GeneralException genEx)
             {
@@ -548,8 +545,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             try
             {
-                int result = AdaptController.SetSafetyConfigurationUnLocked(_clientId);
-                return result;
+                return AdaptController.SetSafetyConfigurationUnLocked(_clientId);
             }
             catch (GeneralException genEx)
             {
@@ -569,8 +565,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             try
             {
-                int result = AdaptController.LoadSafetyConfigurationFile(_clientId, path);
-                return result;
+                return AdaptController.LoadSafetyConfigurationFile(_clientId, path);
             }
             catch (GeneralException genEx)
             {
@@ -937,8 +932,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             try
             {
-                int result = AdaptController.GetConfigStatus(_clientId, ref currentConfigStatus);
-                return result;
+                return AdaptController.GetConfigStatus(_clientId, ref currentConfigStatus);
             }
             catch (Exception ex)
             {
@@ -954,8 +948,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             try
             {
-                int result = AdaptController.GetLoadOperationStatus(_clientId, ref loadOperationStatus);
-                return result;
+                return AdaptController.GetLoadOperationStatus(_clientId, ref loadOperationStatus);
             }
             catch (Exception ex)
             {
@@ -1004,8 +997,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
             try
             {
-                int result = AdaptController.GetSafetyModeStatus(_clientId, ref safetyModeStatus);
-                return result;
+                return AdaptController.GetSafetyModeStatus(_clientId, ref safetyModeStatus);
             }
             catch (Exception ex)
             {

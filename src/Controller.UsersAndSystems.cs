@@ -753,7 +753,7 @@ namespace DRAVEVIO.Robotics.Dcl
                         returnVal = UASGrant.ModifyConfiguration;
                         break;
 				    case "UAS_BACKUP":
-                        returnVal = UASGrant.BackupAndSave;;
+                        returnVal = UASGrant.BackupAndSave;
                         break;
 				    case "UAS_CALIBRATE":
                         returnVal = UASGrant.Calibration;
@@ -780,7 +780,7 @@ namespace DRAVEVIO.Robotics.Dcl
                         returnVal = UASGrant.RestoreABackup;
                         break;
                   case "UAS_RAPID_EDIT":
-                        returnVal = UASGrant.EditRapidCode;;
+                        returnVal = UASGrant.EditRapidCode;
                         break;
                   case "UAS_RAPID_LOADPROGRAM":
                         returnVal = UASGrant.LoadProgram;

@@ -161,7 +161,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				if (AdaptController.ReConnect(Url, ref _clientId, ref networkId, ref ctrlType, ref _bLevel) >= 0)
 				{
 					_netId = networkId.ToString();
-					ControllerType = (ControllerType)ctrlType;
+					ControllerType = ctrlType;
 					res = true;
 				}
 			}
@@ -208,7 +208,7 @@ namespace DRAVEVIO.Robotics.Dcl
 							}
 
 							_netId = networkId.ToString();
-							ControllerType = (ControllerType)type;
+							ControllerType = type;
                            
 
 							// When ClientID is zero, neither server is created, so Dispose later

@@ -148,8 +148,8 @@ namespace DRAVEVIO.Robotics.Dcl
 							if (onNetEvent == null)
 							{
 								// Create Subscription if not already done
-								subscription = new Subscription(SubscriptionType.Net, (uint)0, 
-									new EventServerHandler(this.OnNet), (uint)0, false, 
+								subscription = new Subscription(SubscriptionType.Net, 0, 
+									new EventServerHandler(this.OnNet), 0, false, 
 									EventPriority.Medium);
 								try
 								{
