@@ -640,14 +640,14 @@ namespace DRAVEVIO.Robotics.Dcl
 					IntPtr o = data;
 					for (int i = 0; i < iCount; ++i)
 					{
-						PSCUnit U;
+						PSCUnit unit;
 						// Fields are read as consecutive 32-bit ints at offsets 0, 4 and 8 inside
 						// record i, which starts at i*size; with size 12, record 2 has Id at
 						// offset 24 and CallStatus at 32.
-						U.Id =         Marshal.ReadInt32(o, i*size + 0*4);
-						U.Status =     (PSCStatus)Marshal.ReadInt32(o, i*size + 1*4);
-						U.CallStatus = Marshal.ReadInt32(o, i*size + 2*4);
-						units[i] = U;
+						unit.Id =         Marshal.ReadInt32(o, i*size + 0*4);
+						unit.Status =     (PSCStatus)Marshal.ReadInt32(o, i*size + 1*4);
+						unit.CallStatus = Marshal.ReadInt32(o, i*size + 2*4);
+						units[i] = unit;
 					}
 					// The block is freed only after every unit has been copied; the loop keeps o
 					// at the base and adds i*size, unlike the pointer walks elsewhere in this

@@ -666,7 +666,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		}
 
 
-		private static void onMastershipChanged(MastershipResource res, EventServerMsg eventMsg)
+		private static void OnMastershipChanged(MastershipResource res, EventServerMsg eventMsg)
 		{
 			try
 			{
@@ -745,7 +745,7 @@ namespace DRAVEVIO.Robotics.Dcl
 								}
 								catch(Exception ex)
 								{
-									ExceptionHelp.HandleException("Dcl.Controller/Controller.cs", "onMastershipChanged handler", ex);
+									ExceptionHelp.HandleException("Dcl.Controller/Controller.cs", "OnMastershipChanged handler", ex);
 								}
 							}
 						}
@@ -758,7 +758,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			}
 			catch(Exception ex)
 			{
-				ExceptionHelp.HandleException("Dcl.Controller/Controller.cs", "onMastershipChanged", ex);
+				ExceptionHelp.HandleException("Dcl.Controller/Controller.cs", "OnMastershipChanged", ex);
 			}
 		}
 
@@ -766,7 +766,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		{
 			try
 			{
-				onMastershipChanged(MastershipResource.Cfg, eventMsg);
+				OnMastershipChanged(MastershipResource.Cfg, eventMsg);
 			}
 			catch(Exception ex)
 			{
@@ -778,7 +778,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		{
 			try
 			{
-				onMastershipChanged(MastershipResource.Rapid, eventMsg);
+				OnMastershipChanged(MastershipResource.Rapid, eventMsg);
 			}
 			catch(Exception ex)
 			{
@@ -790,7 +790,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		{
 			try
 			{
-				onMastershipChanged(MastershipResource.Motion, eventMsg);
+				OnMastershipChanged(MastershipResource.Motion, eventMsg);
 			}
 			catch(Exception ex)
 			{
@@ -816,22 +816,22 @@ namespace DRAVEVIO.Robotics.Dcl
 				{
 					string data_substr = Msg.Substring(pos);
 					// remove the tag and get the xx part
-					string taight_data = data_substr.Remove(0,Tag.Length);
-					if(taight_data[0] == '"')
+					string after_tag = data_substr.Remove(0,Tag.Length);
+					if(after_tag[0] == '"')
 					{
 						int i = 1;
-						while(i < taight_data.Length && taight_data[i] != '"')
+						while(i < after_tag.Length && after_tag[i] != '"')
 						{
 							++i;
 						}
 						if(i > 1)
-							data = taight_data.Substring(1,i-1);
+							data = after_tag.Substring(1,i-1);
 					}
 					else
 					{
 						// Only the first space-separated word is kept, so unquoted values cannot
 						// contain spaces.
-						string[] info = taight_data.Split(' ');
+						string[] info = after_tag.Split(' ');
 						data = info[0];
 					}
 				}

@@ -693,18 +693,18 @@ namespace DRAVEVIO.Robotics.Dcl
                             {
                                 // set filter to high so the dcl-lib doesn't route the event to this controller.
                                 // It will most likely not be delivered since the controller doesn't exist at registrationtime.
-                                _subNetscan2holdRef = new Subscription(SubscriptionType.Netscan, 0, this.OnNet, 0,
+                                _subNetscanHoldRef = new Subscription(SubscriptionType.Netscan, 0, this.OnNet, 0,
                                     false, EventPriority.High);
-                                // The Subscription is held strongly only by _subNetscan2holdRef;
+                                // The Subscription is held strongly only by _subNetscanHoldRef;
                                 // _subNetscan just points at it weakly, so remove reads the target
                                 // back through this weak reference and may find it already gone.
-                                _subNetscan = new System.WeakReference(_subNetscan2holdRef); // make a weak reference between this 
+                                _subNetscan = new System.WeakReference(_subNetscanHoldRef); // make a weak reference between this 
                                     //hold and the a static variable that contains the real subscription
 
                                 try
                                 {
 
-                                    _eServer.SubscribeNet(ref _subNetscan2holdRef);
+                                    _eServer.SubscribeNet(ref _subNetscanHoldRef);
                                     _evtNetConnection = new StaticDelegate<ConnectionHandler>();
                                     _evtNetConnection.Add(this, value);
                                 }
@@ -757,7 +757,7 @@ namespace DRAVEVIO.Robotics.Dcl
                             // Both references must be dropped together; clearing only the weak one
                             // would keep the hold subscription alive.
                             _subNetscan = null; // this will now remove the "real" subscription
-                            _subNetscan2holdRef = null; // this will allow garbage collection of the "hold" subscription
+                            _subNetscanHoldRef = null; // this will allow garbage collection of the "hold" subscription
                         }
                     }
                 }

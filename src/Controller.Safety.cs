@@ -118,11 +118,11 @@ namespace DRAVEVIO.Robotics.Dcl
                                 _eServer.Unsubscribe(subscription);
                             }
                         }
-                        // All three fields are cleared together, including _subNetscan2holdRef,
+                        // All three fields are cleared together, including _subNetscanHoldRef,
                         // which keeps the subscription referenced. Clearing them leaves no stale
                         // subscription that a later event could reach.
                         _subNetscan = null;
-                        _subNetscan2holdRef = null;
+                        _subNetscanHoldRef = null;
                         _evtNetConnection = null;
                     }
                 }

@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		/// Instance-held strong reference that keeps the weakly referenced netscan subscription
 		/// alive while this instance lives.
 		/// </summary>
-		private Subscription _subNetscan2holdRef;
+		private Subscription _subNetscanHoldRef;
 
 		/// <summary>
 		/// Static initialization of controller
@@ -446,7 +446,7 @@ namespace DRAVEVIO.Robotics.Dcl
 								lock (_lockNetConnection)
 								{
 									_subNetscan = null;
-									_subNetscan2holdRef = null;
+									_subNetscanHoldRef = null;
 									_evtNetConnection = null;
 								}
 								// Backup

@@ -374,13 +374,13 @@ namespace DRAVEVIO.Robotics.Dcl
 				{
 					try
 					{
-						int tmp = 0;
+						int instancesLeft = 0;
 						lock (_lockRefCountObj)
 						{
 							// An extra Dispose is stopped by IsDisposed. The clamp below also
 							// keeps the count from staying negative.
 							_noOfInstances--;
-							tmp = _noOfInstances;
+							instancesLeft = _noOfInstances;
 							if (_noOfInstances <= 0)
 							{
 								_noOfInstances = 0;
@@ -408,9 +408,9 @@ namespace DRAVEVIO.Robotics.Dcl
 								AdaptNetscan.Close();
 							}
 						}
-						// tmp is read after the decrement. A negative value means the decrement
-						// went below zero before the clamp, and that case is only traced.
-						if (tmp < 0)
+						// instancesLeft is read after the decrement. A negative value means the
+						// decrement went below zero before the clamp, and that case is only traced.
+						if (instancesLeft < 0)
 						{
 							NetTrace.Write("[Dcl.Controller] Netscan.Dispose - too many calls...");
 						}

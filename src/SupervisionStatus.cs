@@ -538,8 +538,8 @@ namespace DRAVEVIO.Robotics.Dcl
             bool violation = false;
             // True as soon as any one supervision in the list is flagged. An empty array gives
             // false.
-            foreach (bool violation1 in violationList)
-                if (violation1)
+            foreach (bool isViolated in violationList)
+                if (isViolated)
                 {
                     violation = true;
                     break;
