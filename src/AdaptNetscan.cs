@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace DRAVEVIO.Robotics.Dcl
 {
-	//this class is a managed wrapper for the unmanaged "AdaptNetscan.lib"
+	//this class is a managed wrapper for the netscan of the unmanaged "AdaptBase.dll"
 
 	///<summary>The main purpose of this class is to act as a wrapper for the unmanaged implementation.</summary>
 	internal abstract class AdaptNetscan

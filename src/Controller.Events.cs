@@ -239,7 +239,7 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <remarks>
         /// Event handlers subscribing to this event must use the <see cref="SafetyModeChangeHandler"/> type
         /// delegate signature. Information about this event is passed in an instance of
-        /// <see cref="SafetyModeChangeEventArgs"/> in the event arguments.
+        /// <see cref="SafetyModeTypeArgs"/> in the event arguments.
         /// </remarks>
         public event SafetyModeChangeHandler SafetyModeChange
         {
@@ -329,7 +329,7 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <remarks>
         /// Event handlers subscribing to this event must use the <see cref="OperatingModeChangeHandler"/> type
         /// delegate signature. Information about this event is passed in an instance of
-        /// <see cref="OperatingModeChangeEventArgs"/> in the event arguments.
+        /// <see cref="OperatingModeTypeArgs"/> in the event arguments.
         /// </remarks>
         public event OperatingModeChangeHandler OperatingModeChange
         {
@@ -441,7 +441,7 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <remarks>
         /// Event handlers subscribing to this event must use the <see cref="StateChangeHandler"/> type
         /// delegate signature. Information about this event is passed in an instance of
-        /// <see cref="StateChangeEventArgs"/> in the event arguments.
+        /// <see cref="StateTypeArgs"/> in the event arguments.
         /// </remarks>
         public event StateChangeHandler StateChange
         {
@@ -676,7 +676,7 @@ namespace DRAVEVIO.Robotics.Dcl
         /// </summary>
         /// <remarks>
         /// Event handlers subscribing to this event must use the <see cref="ConnectionHandler"/> type
-        /// delegate signature. Information about this event is passed in an instance of <see cref="ConnectionEventArgs"/>
+        /// delegate signature. Information about this event is passed in an instance of <see cref="ConnectionArgs"/>
         /// in the event arguments.
         /// </remarks>
         public event ConnectionHandler NetConnection
@@ -774,7 +774,7 @@ namespace DRAVEVIO.Robotics.Dcl
         /// </summary>
         /// <remarks>
         /// Event handlers subscribing to this event must use the <see cref="ConnectionHandler"/> type
-        /// delegate signature. Information about this event is passed in an instance of <see cref="ConnectionEventArgs"/>
+        /// delegate signature. Information about this event is passed in an instance of <see cref="ConnectionArgs"/>
         /// in the event arguments.
         /// </remarks>
         public event ConnectionHandler Connection
@@ -853,7 +853,7 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <remarks>
         /// Event handlers subscribing to this event must use the <see cref="MastershipPrivilegesHandler"/> type
         /// delegate signature. Information about this event is passed in an instance of
-        /// <see cref="MastershipPrivilegesEventArgs"/> in the event arguments.
+        /// <see cref="MastershipPrivilegesArgs"/> in the event arguments.
         /// </remarks>
         public event MastershipPrivilegesHandler MasterShipOtherClient
         {

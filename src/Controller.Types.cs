@@ -610,7 +610,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		}
 
 		/// <summary>
-		/// Use this class if you subscribe on SpeedChangeEvent.
+		/// Use this class if you subscribe on SpeedRatioChange.
 		/// </summary>
 		public class SpeedTypeArgs : DclEventArgs
 		{
