@@ -799,7 +799,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		}
 
 
-		// Utillity methods
+		// Utility methods
 
 		/// <summary>Gets Tag data: '-Tag data'
 		/// </summary>
@@ -845,7 +845,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		#endregion
 		#endregion
 
-		#region Properties
+		#region Events
 
 		/// <summary>Occurs when the controller mastership is changed. Access Control Method.
 		/// </summary>

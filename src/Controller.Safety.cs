@@ -351,7 +351,7 @@ namespace DRAVEVIO.Robotics.Dcl
         #endregion
 
 
-        #region SafetyController events
+        #region SafetyController configuration
         /// <summary>
 		/// This method gets the safety configuration details
 		/// </summary>
