@@ -23,17 +23,17 @@ namespace DRAVEVIO.Robotics.Dcl
                 // unless the exception helper throws.
                 newarr = new Option[0];
 
-                string _name;
+                string name;
                 ArrayList options = new ArrayList();
                 while (reader.Read())
                 {
                     if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == "SubOption"))
                     {
-                        _name = reader.GetAttribute("descr");
+                        name = reader.GetAttribute("descr");
                         // The recursive call moves the shared reader forward, so after it returns
                         // the outer loop continues past that SubOption's children.
                         Option[] subOptions = GetSubOptions(reader);
-                        Option o = new Option(_name, subOptions);
+                        Option o = new Option(name, subOptions);
                         options.Add(o);
                     }
                     // A closing SubOption ends the call made for that SubOption, so its siblings
@@ -144,10 +144,10 @@ namespace DRAVEVIO.Robotics.Dcl
                 // A null reader gives an empty array.
                 if (reader != null)
                 {
-                    string _name;
-                    while (XmlParser.FindElement(reader, new string[] { "Option", "AdditionalOption" }, "descr", out _name))
+                    string name;
+                    while (XmlParser.FindElement(reader, new string[] { "Option", "AdditionalOption" }, "descr", out name))
                     {
-                        names.Add(_name);
+                        names.Add(name);
                     }
                     newarr = ToStringArray(names);
                 }
@@ -351,13 +351,13 @@ namespace DRAVEVIO.Robotics.Dcl
                                 if (_clientIdSubscription < 0)
                                 {
 
-                                    uint _busID = 0;
-                                    ControllerType _type = new ControllerType();
-                                    BootLevel _bootLevel = BootLevel.Unknown;
-                                    // Connect fills the bus id, controller type and boot level,
+                                    uint netId = 0;
+                                    ControllerType type = ControllerType.Unknown;
+                                    BootLevel bootLevel = BootLevel.Unknown;
+                                    // Connect fills the network id, controller type and boot level,
                                     // which are not used here.
                                     int err = AdaptController.Connect(this.Url, ref _clientIdSubscription,
-                                        ref _busID, ref _type, ref _bootLevel);
+                                        ref netId, ref type, ref bootLevel);
 
                                     // A failed Connect is raised before any subscription is
                                     // created, so _evtMode stays null and the next add will try to
@@ -746,12 +746,12 @@ namespace DRAVEVIO.Robotics.Dcl
                             {
                                 // The weak target can be null here if the hold reference was
                                 // cleared earlier, in which case no Unsubscribe is sent.
-                                Subscription _subscription = null;
+                                Subscription subscription = null;
                                 if (_subNetscan != null)
-                                    _subscription = (Subscription)_subNetscan.Target;
-                                if (_subscription != null)
+                                    subscription = (Subscription)_subNetscan.Target;
+                                if (subscription != null)
                                 {
-                                    _eServer.Unsubscribe(_subscription);
+                                    _eServer.Unsubscribe(subscription);
                                 }
                             }
                             // Both references must be dropped together; clearing only the weak one
