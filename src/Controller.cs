@@ -1066,8 +1066,8 @@ namespace DRAVEVIO.Robotics.Dcl
 
 			try
 			{
-				StorageDeviceInfo[] _devices = null;
-				AdaptController.GetStorageDevices(_clientId, out _devices);
+				StorageDeviceInfo[] controllerDevices = null;
+				AdaptController.GetStorageDevices(_clientId, out controllerDevices);
 				// Get all directories in the root directory. USB devices are local hard disks for the controller
 				string[] directories = Directory.GetDirectories("/");
 				ArrayList usbDevices = new ArrayList(4);
@@ -1081,15 +1081,15 @@ namespace DRAVEVIO.Robotics.Dcl
 
 				// Add the Usb Devices
 				for(int i = 0; i < usbDevices.Count; i++) devices.Add((StorageDeviceInfo)usbDevices[i]);
-				// Throws if the adapter leaves _devices null, and that error is turned into a
+				// Throws if the adapter leaves controllerDevices null, and that error is turned into a
 				// library exception by the catch below.
-				for (int i = 0; i < _devices.Length; i++)
+				for (int i = 0; i < controllerDevices.Length; i++)
 				{
 					// Hidden controller devices are included only when all is true; the USB
 					// entries are always visible.
-					if (all || !_devices[i].Hidden)
+					if (all || !controllerDevices[i].Hidden)
 					{
-						devices.Add(_devices[i]);
+						devices.Add(controllerDevices[i]);
 					}
 				}
 
