@@ -142,7 +142,7 @@ namespace DRAVEVIO.Robotics.Dcl
 							if (listeners != null)
 							{
 								// Conditions and cycle are filled only here. With no listeners
-								// they stay null and zero.
+								// they stay null and Once.
 								mode = AdaptController.UnpackOperationMode(_clientIdSubscription, modeName, out conditions, ref cycle);
 							}
 						}
