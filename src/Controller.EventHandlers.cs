@@ -179,7 +179,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		private static void OnStateChange(EventServerMsg eventMsg)
 		{
 			try{
-				string modeName = eventMsg.Data;
+				string stateName = eventMsg.Data;
 
 				// Removes event subscription if there are no event handlers
 				lock(_lockState)
@@ -202,19 +202,19 @@ namespace DRAVEVIO.Robotics.Dcl
 					// Any name not listed, including an empty payload, is reported as Unknown
 					// rather than dropped. Note that POWER_ON maps to MotorsOff and POWER_OFF to
 					// MotorsOn, as written.
-					if (modeName == "STAND_BY" || modeName == "POWER_ON")
+					if (stateName == "STAND_BY" || stateName == "POWER_ON")
 						state = StateType.MotorsOff;
-					else if (modeName == "RUN" || modeName == "POWER_OFF")
+					else if (stateName == "RUN" || stateName == "POWER_OFF")
 						state = StateType.MotorsOn;
-					else if (modeName == "INIT")
+					else if (stateName == "INIT")
 						state = StateType.Init;
-					else if (modeName == "GUARD_STOP")
+					else if (stateName == "GUARD_STOP")
 						state = StateType.GuardStop;
-					else if (modeName == "EM_STOP")
+					else if (stateName == "EM_STOP")
 						state = StateType.EmergencyStop;
-					else if (modeName == "STB_EM_RESET" || modeName == "GRD_EM_RESET")
+					else if (stateName == "STB_EM_RESET" || stateName == "GRD_EM_RESET")
 						state = StateType.EmergencyStopReset;
-					else if (modeName == "SYS_FAIL")
+					else if (stateName == "SYS_FAIL")
 						state = StateType.SysFail;
 
 					Delegate[] listeners = null;

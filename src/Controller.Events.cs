@@ -54,20 +54,20 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <summary>
         /// Copies the list into a typed array; a null or empty list gives an empty array.
         /// </summary>
-        private System.String[] ToStringArray(ArrayList temp)
+        private System.String[] ToStringArray(ArrayList list)
         {
             System.String[] newarr = null;
             try
             {
                 newarr = new String[0];
-                if (temp != null && temp.Count > 0)
+                if (list != null && list.Count > 0)
                 {
-                    newarr = new String[temp.Count];
-                    for (int i = 0; i < temp.Count; i++)
+                    newarr = new String[list.Count];
+                    for (int i = 0; i < list.Count; i++)
                     {
                         // Throws InvalidCastException if an element is not a string, which leads
                         // to the catch below.
-                        newarr[i] = (string)temp[i];
+                        newarr[i] = (string)list[i];
                     }
                 }
             }
@@ -81,18 +81,18 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <summary>
         /// Same copy as ToStringArray, for Option elements.
         /// </summary>
-        private Controller.Option[] ToOptionArray(ArrayList temp)
+        private Controller.Option[] ToOptionArray(ArrayList list)
         {
             Controller.Option[] newarr = null;
             try
             {
                 newarr = new Option[0];
-                if (temp != null && temp.Count > 0)
+                if (list != null && list.Count > 0)
                 {
-                    newarr = new Option[temp.Count];
-                    for (int i = 0; i < temp.Count; i++)
+                    newarr = new Option[list.Count];
+                    for (int i = 0; i < list.Count; i++)
                     {
-                        newarr[i] = (Option)temp[i];
+                        newarr[i] = (Option)list[i];
                     }
                 }
             }
@@ -106,18 +106,18 @@ namespace DRAVEVIO.Robotics.Dcl
         /// <summary>
         /// Same copy as ToStringArray, for Grant elements.
         /// </summary>
-        private Controller.Grant[] ToGrantArray(ArrayList temp)
+        private Controller.Grant[] ToGrantArray(ArrayList list)
         {
             Controller.Grant[] newarr = null;
             try
             {
                 newarr = new Grant[0];
-                if (temp != null && temp.Count > 0)
+                if (list != null && list.Count > 0)
                 {
-                    newarr = new Grant[temp.Count];
-                    for (int i = 0; i < temp.Count; i++)
+                    newarr = new Grant[list.Count];
+                    for (int i = 0; i < list.Count; i++)
                     {
-                        newarr[i] = (Grant)temp[i];
+                        newarr[i] = (Grant)list[i];
                     }
                 }
             }

@@ -421,8 +421,8 @@ namespace DRAVEVIO.Robotics.Dcl
                 // PtrToStringUni then returns null instead of reading a random address.
                 IntPtr valBy = IntPtr.Zero;
                 IntPtr valDate = IntPtr.Zero;
-                IntPtr crsBy = IntPtr.Zero;
-                IntPtr crsDate = IntPtr.Zero;
+                IntPtr crBy = IntPtr.Zero;
+                IntPtr crDate = IntPtr.Zero;
                 IntPtr locBy = IntPtr.Zero;
                 IntPtr locDate = IntPtr.Zero;
                 IntPtr cfgName = IntPtr.Zero;
@@ -430,7 +430,7 @@ namespace DRAVEVIO.Robotics.Dcl
                 int dataSize = 0;
 
                 result = AdaptController.GetCreationInfo(_clientId, ref creationInfo, ref validationInfo, ref lockInfo, ref configVersion, ref pdata, ref dataSize,
-                ref valBy, ref valDate, ref crsBy, ref crsDate, ref locBy, ref locDate, ref cfgName);
+                ref valBy, ref valDate, ref crBy, ref crDate, ref locBy, ref locDate, ref cfgName);
 
                 // Each string is converted before its native buffer is freed, and this happens
                 // even when the call failed. Converting after the free would read released memory.
@@ -446,12 +446,12 @@ namespace DRAVEVIO.Robotics.Dcl
                 lockInfo.LockDate = Marshal.PtrToStringUni(locDate);
                 //free unmanaged memory
                 AdaptController.FreeString(locDate);
-                creationInfo.CreatedBy = Marshal.PtrToStringUni(crsBy);
+                creationInfo.CreatedBy = Marshal.PtrToStringUni(crBy);
                 //free unmanaged memory
-                AdaptController.FreeString(crsBy);
-                creationInfo.CreationDate = Marshal.PtrToStringUni(crsDate);
+                AdaptController.FreeString(crBy);
+                creationInfo.CreationDate = Marshal.PtrToStringUni(crDate);
                 //free unmanaged memory
-                AdaptController.FreeString(crsDate);
+                AdaptController.FreeString(crDate);
                 creationInfo.ConfigurationName = Marshal.PtrToStringUni(cfgName);
                 //free unmanaged memory
                 AdaptController.FreeString(cfgName);
@@ -644,8 +644,8 @@ namespace DRAVEVIO.Robotics.Dcl
 
                 IntPtr valBy = IntPtr.Zero;
                 IntPtr valDate = IntPtr.Zero;
-                IntPtr crsBy = IntPtr.Zero;
-                IntPtr crsDate = IntPtr.Zero;
+                IntPtr crBy = IntPtr.Zero;
+                IntPtr crDate = IntPtr.Zero;
                 IntPtr locBy = IntPtr.Zero;
                 IntPtr locDate = IntPtr.Zero;
                 IntPtr cfgName = IntPtr.Zero;
@@ -655,7 +655,7 @@ namespace DRAVEVIO.Robotics.Dcl
                 // This follows the same order as the safety overload: call into native code,
                 // convert each string, free it, then check the result.
                 result = AdaptController.GetIOConfigurationInfo(_clientId, ref creationInfo, ref validationInfo,
-                    ref lockInfo, ref configVersion, ref pdata, ref dataSize, ref valBy, ref valDate, ref crsBy, ref crsDate, ref locBy, ref locDate, ref cfgName);
+                    ref lockInfo, ref configVersion, ref pdata, ref dataSize, ref valBy, ref valDate, ref crBy, ref crDate, ref locBy, ref locDate, ref cfgName);
 
                 validationInfo.ValidatedBy = Marshal.PtrToStringUni(valBy);
                 //free unmanaged memory
@@ -669,12 +669,12 @@ namespace DRAVEVIO.Robotics.Dcl
                 lockInfo.LockDate = Marshal.PtrToStringUni(locDate);
                 //free unmanaged memory
                 AdaptController.FreeString(locDate);
-                creationInfo.CreatedBy = Marshal.PtrToStringUni(crsBy);
+                creationInfo.CreatedBy = Marshal.PtrToStringUni(crBy);
                 //free unmanaged memory
-                AdaptController.FreeString(crsBy);
-                creationInfo.CreationDate = Marshal.PtrToStringUni(crsDate);
+                AdaptController.FreeString(crBy);
+                creationInfo.CreationDate = Marshal.PtrToStringUni(crDate);
                 //free unmanaged memory
-                AdaptController.FreeString(crsDate);
+                AdaptController.FreeString(crDate);
                 creationInfo.ConfigurationName = Marshal.PtrToStringUni(cfgName);
                 //free unmanaged memory
                 AdaptController.FreeString(cfgName);
@@ -1061,8 +1061,8 @@ namespace DRAVEVIO.Robotics.Dcl
                 // If the result string is not null, then set the inbox IsBusy state.
                 if (!String.IsNullOrEmpty(strResult) && strResult.Length > 6)
                 {
-                    string inBoxisBusy = strResult.Substring(6);
-                    isBusy = (inBoxisBusy == "true");
+                    string busy = strResult.Substring(6);
+                    isBusy = (busy == "true");
                 }
             }
             catch (Exception ex)

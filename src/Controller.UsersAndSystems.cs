@@ -839,17 +839,17 @@ namespace DRAVEVIO.Robotics.Dcl
 					try
 					{
 						  IntPtr pObj;
-						  // On success the cookie holds the number of names to read. For example,
-						  // a cookie of 3 gives a three-slot array and three GetNextName calls.
-						  int cookie = -1;
-   					  if ((ret = AdaptController.GetInstalledSystems(_clientId, out pObj, out cookie)) >= 0) //OK
+						  // On success the count holds the number of names to read. For example,
+						  // a count of 3 gives a three-slot array and three GetNextName calls.
+						  int count = -1;
+   					  if ((ret = AdaptController.GetInstalledSystems(_clientId, out pObj, out count)) >= 0) //OK
 						  {
-                  if (cookie > 0)
+                  if (count > 0)
                   {
-                     systems = new string[cookie];
+                     systems = new string[count];
                   }
                   int i = 0;
-                  while (cookie > 0)
+                  while (count > 0)
 							{
                         IntPtr str;
                         // A name that cannot be read leaves a null slot, but i still advances, so
@@ -860,7 +860,7 @@ namespace DRAVEVIO.Robotics.Dcl
 								   AdaptController.FreeString(str);
                         }
                         i++;
-                        cookie--;
+                        count--;
                      }
 						  }
                   // The native list object is freed once the names have been copied.
@@ -889,7 +889,7 @@ namespace DRAVEVIO.Robotics.Dcl
         {
 			get
             {
-                string obj = string.Empty;
+                string system = string.Empty;
 				int ret = 0;
 				try
 				{
@@ -897,7 +897,7 @@ namespace DRAVEVIO.Robotics.Dcl
    					ret = AdaptController.GetSelectedSystem(_clientId,ref pStr);
 					if (ret >= 0) //OK
 					{
-                  obj = System.Runtime.InteropServices.Marshal.PtrToStringUni(pStr);
+                  system = System.Runtime.InteropServices.Marshal.PtrToStringUni(pStr);
                   AdaptController.FreeString(pStr);
 					}
 				}
@@ -913,7 +913,7 @@ namespace DRAVEVIO.Robotics.Dcl
                          (ReturnCodeRobAPI)ret,new ReturnCodeRobAPI[] {ReturnCodeRobAPI.OUT_OF_MEMORY},
                          AdaptController.GetLastError(_clientId, ret));
 		         }
-                return obj;
+                return system;
             }
             set
             {
@@ -1265,12 +1265,12 @@ namespace DRAVEVIO.Robotics.Dcl
       private Option[] GetAllOptions(string info)
       {
          XmlTextReader reader = null;
-        	Option[] arrayStr = null;
+        	Option[] arrayOption = null;
          try
          {
             ArrayList list = new ArrayList();
             // An empty array, not null, is returned when no reader could be created from the XML.
-            arrayStr = new Option[0];
+            arrayOption = new Option[0];
             reader = XmlParser.CreateReader(info);
 				if (reader != null)
 				{
@@ -1284,7 +1284,7 @@ namespace DRAVEVIO.Robotics.Dcl
 						Option option = new Option(s, options);
 						list.Add(option);
 					}
-					arrayStr = this.ToOptionArray(list);
+					arrayOption = this.ToOptionArray(list);
 				}
         	}
         	catch(System.Exception e)
@@ -1298,7 +1298,7 @@ namespace DRAVEVIO.Robotics.Dcl
                		reader.Close();
             	}
         	}
-   		return arrayStr;
+   		return arrayOption;
       }
    }
 }

@@ -1021,7 +1021,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				int requestorID = 0;
 				string requestorName = string.Empty;
 				string requestorMachine = string.Empty;
-				string topic = string.Empty;
+				string requestorApplication = string.Empty;
 				ManualModePrivileges privs = ManualModePrivileges.None;
 
 				// The adapter's return code is ignored, so a failed call still builds args from
@@ -1031,10 +1031,10 @@ namespace DRAVEVIO.Robotics.Dcl
 					ref privs, 
 					ref requestorName, 
 					ref requestorMachine, 
-					ref topic);
+					ref requestorApplication);
 
 				// The timestamp is when this method ran, not when the request was made.
-				args = new MastershipPrivilegesArgs(requestorName, requestorMachine, topic, requestorID, privs, DateTime.Now);
+				args = new MastershipPrivilegesArgs(requestorName, requestorMachine, requestorApplication, requestorID, privs, DateTime.Now);
 			}
 			catch(GeneralException ex)
 			{

@@ -272,8 +272,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				if (_delegateNetEvent != null)
 				{
 					// Split eventMsg(id, status, reason) on ';'
-					string info;
-					info = eventMsg.Data;
+					string info = eventMsg.Data;
 
 					NetTrace.Write("[Dcl.Controller] Netscan.OnNet '{0}'\n", info);
 
@@ -339,12 +338,12 @@ namespace DRAVEVIO.Robotics.Dcl
 					{
 						foreach (System.Delegate del in local)
 						{
-							NetEventHandler p = (NetEventHandler)del;
+							NetEventHandler handler = (NetEventHandler)del;
 							try
 							{
 								// The sender is always null, so handlers cannot tell which Netscan
 								// instance raised the event.
-								p(null,args);
+								handler(null,args);
 							}
 							catch (System.Exception e)
 							{
