@@ -337,11 +337,9 @@ namespace DRAVEVIO.Robotics.Dcl
 
 				if ( (_evtSpeed != null) && (speedMsg.Length > 0) )
 				{
-					int speed = -1;		// percent
-
 					// A non-numeric payload throws here; the outer catch logs it and no listener
-					// is called. The -1 start value is always overwritten when parsing succeeds.
-					speed = System.Convert.ToInt32(speedMsg);
+					// is called.
+					int speed = System.Convert.ToInt32(speedMsg);		// percent
 
 					Delegate[] listeners = null;
 					lock(_lockSpeedChange)
@@ -404,9 +402,9 @@ namespace DRAVEVIO.Robotics.Dcl
 
 						long returnCode = Convert.ToInt64(status_msg);
 
-						// The code goes through uint, so a value such as -1 becomes 4294967295
-						// before the enum cast rather than throwing.
-						SystemDiagnosticsEventArgs diagnosticsEventArgs = new SystemDiagnosticsEventArgs(eventMsg.Time, (ReturnCodeRobAPI)(uint)returnCode);
+						// The enum cast keeps the low 32 bits of the code rather than throwing,
+						// so a value such as -1 stays -1.
+						SystemDiagnosticsEventArgs diagnosticsEventArgs = new SystemDiagnosticsEventArgs(eventMsg.Time, (ReturnCodeRobAPI)returnCode);
 						Delegate[] listeners = null;
 						lock(_lockSystemDiagnostics)
 						{
