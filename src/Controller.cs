@@ -531,9 +531,9 @@ namespace DRAVEVIO.Robotics.Dcl
 				if(result<0)
 				{
 					// The adapter result is only checked after the try block. Every negative code
-					// except E_INV_PARAM is passed to GenerateException together with the
-					// adapter's last error text, and the same pattern is used by the getters
-					// below.
+					// is passed to GenerateException together with the adapter's last error text;
+					// E_INV_PARAM is listed as expected, so only other codes are traced as
+					// unexpected. The same pattern is used by the getters below.
 					ReturnCodeRobAPI[] excludedValues = {(ReturnCodeRobAPI)ReturnCodes.E_INV_PARAM};
 					ExceptionHelp.GenerateException(this,
 						"Get OperatingMode",
@@ -713,8 +713,8 @@ namespace DRAVEVIO.Robotics.Dcl
 		{
 			get
 			{
-				// Starts as FixIP, which is returned unchanged when the adapter fails with an
-				// excluded code.
+				// Starts as FixIP and is overwritten by a successful call; a failed call throws
+				// below.
 				IPMethod ipm = IPMethod.FixIP;
 				int result = 0;
 				try
@@ -851,8 +851,8 @@ namespace DRAVEVIO.Robotics.Dcl
 		{
 			get
 			{
-				// Starts at -1, so a failed read with an excluded code returns -1 and not a valid
-				// percentage.
+				// Starts at -1 and is overwritten by a successful read; a failed read throws
+				// below.
 				int value = -1;
 				int result = 0;
 				try
@@ -1013,8 +1013,8 @@ namespace DRAVEVIO.Robotics.Dcl
 		/// </summary>
 		public MastershipPrivilegesArgs GetPendingRMMPRequest()
 		{
-			// Empty is returned if anything below throws, and an exception not rethrown by the
-			// helpers leaves it as the result.
+			// Empty stays the result only if an exception helper below returns instead of
+			// throwing.
 			MastershipPrivilegesArgs args = MastershipPrivilegesArgs.Empty;
 			try
 			{
@@ -1024,8 +1024,8 @@ namespace DRAVEVIO.Robotics.Dcl
 				string requestorApplication = string.Empty;
 				ManualModePrivileges privs = ManualModePrivileges.None;
 
-				// The adapter's return code is ignored, so a failed call still builds args from
-				// the empty defaults.
+				// The adapter wrapper throws on a failed call, so args are built only from a
+				// successful reply.
 				AdaptController.GetPendingRMMPRequest(_clientId, 
 					ref requestorID, 
 					ref privs, 
@@ -1187,9 +1187,9 @@ namespace DRAVEVIO.Robotics.Dcl
 			}
 			if (res < 0)
 			{
-                // These backup failure codes are listed along with E_INV_PARAM for
-                // GenerateException; any other negative result is reported with the controller's
-                // last error text.
+                // These backup failure codes are listed as expected along with E_INV_PARAM; any
+                // other negative result also throws with the controller's last error text, and is
+                // traced as unexpected.
                 ReturnCodeRobAPI[] excludedValues = { (ReturnCodeRobAPI)ReturnCodes.E_INV_PARAM, 
 				                                     (ReturnCodeRobAPI)ReturnCodes.RAPID_MainTaskIDMissing_Backup,
 				                                     (ReturnCodeRobAPI)ReturnCodes.RAPID_CmdExecution_Backup,
