@@ -656,12 +656,10 @@ namespace DRAVEVIO.Robotics.Dcl
 			/// Unlike the other argument types, this constructor passes no time to the base class,
 			/// so the base decides what timestamp it carries.
 			/// </summary>
-			internal MastershipArgs(MastershipStatus mStatus, int clientID, MastershipResource res)
+			internal MastershipArgs(MastershipStatus mStatus, int userID, MastershipResource res)
 			{
 				_masterStatus = mStatus;
-				// The parameter is called clientID but is exposed as UserID. Both name the same
-				// value.
-				_userID = clientID;
+				_userID = userID;
 				_resource = res;
 			}
 
